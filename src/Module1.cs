@@ -593,15 +593,15 @@ internal partial class Module1
         // (IsStoring)
         if ((*(int*)((byte*)ar + 24) & 0x1) == 0)
         {
-            // Each date is stored as a full COleDateTime value. The second one starts 12 bytes
-            // after the first.
+            // Each date is stored as a full COleDateTime value. The second one is the next
+            // member, right after the first.
             cgv(ar, *((ATL.COleDateTime*)d));
-            cgv(ar, *((ATL.COleDateTime*)((byte*)d + 12)));
+            cgv(ar, *((ATL.COleDateTime*)d + 1));
         }
         else
         {
             cgw(ar, (ATL.COleDateTime*)d);
-            cgw(ar, (ATL.COleDateTime*)((byte*)d + 12));
+            cgw(ar, (ATL.COleDateTime*)d + 1);
         }
         return false;
     }
@@ -893,10 +893,10 @@ internal partial class Module1
 
     internal static unsafe void bqa(el* d)
     {
-        el.CNode* l = *(el.CNode**)((byte*)d + 4);
+        el.CNode* l = (el.CNode*)*(uint*)((byte*)d + 4);
         while (l != null)
         {
-            l = *(el.CNode**)l;
+            l = (el.CNode*)*(uint*)l;
         }
         *((int*)d + 3) = 0;
         *((int*)d + 4) = 0;
@@ -908,10 +908,10 @@ internal partial class Module1
 
     internal static unsafe void bqh(em* d)
     {
-        em.CNode* l = *(em.CNode**)((byte*)d + 4);
+        em.CNode* l = (em.CNode*)*(uint*)((byte*)d + 4);
         while (l != null)
         {
-            l = *(em.CNode**)l;
+            l = (em.CNode*)*(uint*)l;
         }
         *((int*)d + 3) = 0;
         *((int*)d + 4) = 0;

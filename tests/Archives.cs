@@ -1,0 +1,42 @@
+using System.IO;
+
+internal unsafe delegate void Serializer(CArchive* ar);
+
+/// <summary>
+/// Records on the stand-in heap, zeroed as the program's own allocations are, and archives over
+/// memory streams.
+/// </summary>
+internal static unsafe class Archives
+{
+    internal static T* New<T>() where T : unmanaged
+    {
+        return (T*)Module1.@new((uint)sizeof(T));
+    }
+
+    internal static MemoryStream Store(Serializer serialize)
+    {
+        MemoryStream stream = new MemoryStream();
+        CArchive ar = new CArchive(stream, CArchive.store);
+        serialize(&ar);
+        ar.Close();
+        stream.Position = 0;
+        return stream;
+    }
+
+    internal static void Load(Stream stream, Serializer serialize)
+    {
+        CArchive ar = new CArchive(stream, CArchive.load);
+        serialize(&ar);
+        ar.Close();
+    }
+
+    internal static string Text(void* record, int index)
+    {
+        return ((ATL.w*)record + index)->ToString();
+    }
+
+    internal static void SetText(void* record, int index, string text)
+    {
+        ((ATL.w*)record + index)->Assign(text);
+    }
+}

@@ -1,0 +1,85 @@
+using System;
+using Xunit;
+using static Archives;
+
+public unsafe class CollectionTests
+{
+    [Fact]
+    public void StringMapSetsOverwritesAndReadsKeys()
+    {
+        en* map = New<en>();
+        fixed (char* alpha = "alpha", beta = "beta", one = "1", two = "2", three = "3")
+        {
+            Module1.bqq(map, alpha, one);
+            Module1.bqq(map, beta, two);
+            Module1.bqq(map, alpha, three);
+
+            Assert.Equal("3", Module1.bqp(map, alpha)->ToString());
+            Assert.Equal("2", Module1.bqp(map, beta)->ToString());
+        }
+    }
+
+    [Fact]
+    public void CompareElementsMatchesWholeStringsOnly()
+    {
+        ATL.w key = default;
+        key.Assign("alpha");
+        fixed (char* same = "alpha", other = "alphA")
+        {
+            char* sameKey = same;
+            char* otherKey = other;
+            Assert.Equal(1, Module1.bql(&key, &sameKey));
+            Assert.Equal(0, Module1.bql(&key, &otherKey));
+            Assert.Throws<ArgumentException>(() => Module1.bql(null, null));
+        }
+    }
+
+    [Fact]
+    public void RemoveAllEmptiesListsWithNodesAndFreesTheirBlocks()
+    {
+        byte* first = NewList(out uint firstBlock);
+        byte* second = NewList(out uint secondBlock);
+
+        Module1.bqa((el*)first);
+        Module1.bqh((em*)second);
+
+        Assert.Equal(new byte[20], new Span<byte>(first + 4, 20).ToArray());
+        Assert.Equal(new byte[20], new Span<byte>(second + 4, 20).ToArray());
+        Assert.False(Module1.HeapBlocks.ContainsKey(firstBlock));
+        Assert.False(Module1.HeapBlocks.ContainsKey(secondBlock));
+    }
+
+    // A CList with two nodes in one plex block {next block 0, nodes from 4}.
+    private static byte* NewList(out uint block)
+    {
+        byte* list = (byte*)Module1.@new(28u);
+        block = (uint)Module1.@new(4u + 2u * 12u);
+        uint head = block + 4u;
+        uint tail = block + 16u;
+        *(uint*)head = tail;
+        *(uint*)(tail + 4u) = head;
+        *(uint*)(list + 4) = head;
+        *(uint*)(list + 8) = tail;
+        *(int*)(list + 12) = 2;
+        *(uint*)(list + 20) = block;
+        return list;
+    }
+
+    [Fact]
+    public void NodeAllocatorServesSmallAndLargeRequestsAndTheListFreesItsHead()
+    {
+        std.eu* small = Module1.bqz(null, 2u);
+        std.eu* large = Module1.bqz(null, 342u);
+
+        Assert.True(Module1.HeapBlocks[(uint)small] >= 24u);
+        Assert.True(Module1.HeapBlocks[(uint)large] >= 4104u);
+        Assert.Equal(0u, (uint)large % 32u);
+        Assert.True(Module1.bqz(null, 0u) == null);
+        Assert.Throws<OutOfMemoryException>(() => Module1.bqz(null, 0x15555556u));
+
+        std.ex* list = New<std.ex>();
+        *((uint*)list + 1) = (uint)small;
+        Module1.bqx(list);
+        Assert.False(Module1.HeapBlocks.ContainsKey((uint)small));
+    }
+}
