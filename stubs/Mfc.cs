@@ -40,10 +40,12 @@ internal struct CArchive
 internal class CArchiveException : Exception
 {
     internal readonly int m_cause;
+    internal readonly string m_strFileName;
 
-    internal CArchiveException(int cause, string fileName) : base("Archive exception " + cause + " in " + fileName)
+    internal CArchiveException(int cause, string fileName) : base("Archive exception, cause " + cause + ".")
     {
         m_cause = cause;
+        m_strFileName = fileName;
     }
 }
 

@@ -110,7 +110,7 @@ public unsafe class ArchiveTests
         Module1.boa((ST_SEND_FOLDER_DETAIL*)folder);
 
         Assert.Equal(new uint[3], new[] { *(uint*)job, *(uint*)mailbox, *(uint*)folder });
-        Assert.All(names, name => Assert.False(Module1.HeapBlocks.ContainsKey(name)));
+        Assert.All(names, name => Assert.Equal(0u, BlockSize(name)));
     }
 
     [Fact]
@@ -158,12 +158,12 @@ public unsafe class ArchiveTests
         uint name = *((uint*)map + 4);
 
         Assert.True(Module1.bmg(map, 0u) == map);
-        Assert.True(Module1.HeapBlocks.ContainsKey((uint)map));
+        Assert.NotEqual(0u, BlockSize((uint)map));
         Assert.Equal("", Text(map, 4));
-        Assert.False(Module1.HeapBlocks.ContainsKey(name));
+        Assert.Equal(0u, BlockSize(name));
 
         Module1.bmg(map, 1u);
-        Assert.False(Module1.HeapBlocks.ContainsKey((uint)map));
+        Assert.Equal(0u, BlockSize((uint)map));
     }
 
     // Each spec item names fields by kind: f a flag byte by offset, s a CString, i an int, l a

@@ -30,6 +30,17 @@ internal static unsafe class Archives
         ar.Close();
     }
 
+    // The size of the heap block at the address, 0 when none is allocated there. Tests run in
+    // parallel, so it takes the heap's lock.
+    internal static uint BlockSize(uint address)
+    {
+        lock (Module1.HeapBlocks)
+        {
+            Module1.HeapBlocks.TryGetValue(address, out uint size);
+            return size;
+        }
+    }
+
     internal static string Text(void* record, int index)
     {
         return ((ATL.w*)record + index)->ToString();

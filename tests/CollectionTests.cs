@@ -45,8 +45,8 @@ public unsafe class CollectionTests
 
         Assert.Equal(new byte[20], new Span<byte>(first + 4, 20).ToArray());
         Assert.Equal(new byte[20], new Span<byte>(second + 4, 20).ToArray());
-        Assert.False(Module1.HeapBlocks.ContainsKey(firstBlock));
-        Assert.False(Module1.HeapBlocks.ContainsKey(secondBlock));
+        Assert.Equal(0u, BlockSize(firstBlock));
+        Assert.Equal(0u, BlockSize(secondBlock));
     }
 
     // A CList with two nodes in one plex block {next block 0, nodes from 4}.
@@ -71,8 +71,8 @@ public unsafe class CollectionTests
         std.eu* small = Module1.bqz(null, 2u);
         std.eu* large = Module1.bqz(null, 342u);
 
-        Assert.True(Module1.HeapBlocks[(uint)small] >= 24u);
-        Assert.True(Module1.HeapBlocks[(uint)large] >= 4104u);
+        Assert.True(BlockSize((uint)small) >= 24u);
+        Assert.True(BlockSize((uint)large) >= 4104u);
         Assert.Equal(0u, (uint)large % 32u);
         Assert.True(Module1.bqz(null, 0u) == null);
         Assert.Throws<OutOfMemoryException>(() => Module1.bqz(null, 0x15555556u));
@@ -80,6 +80,6 @@ public unsafe class CollectionTests
         std.ex* list = New<std.ex>();
         *((uint*)list + 1) = (uint)small;
         Module1.bqx(list);
-        Assert.False(Module1.HeapBlocks.ContainsKey((uint)small));
+        Assert.Equal(0u, BlockSize((uint)small));
     }
 }
