@@ -1,5 +1,3 @@
-using System;
-
 internal partial class Module1
 {
     // The export job's status, written by the export thread: 3 while it runs, 1 when it is done.

@@ -40,12 +40,10 @@ internal struct CArchive
 internal class CArchiveException : Exception
 {
     internal readonly int m_cause;
-    internal readonly string m_strFileName;
 
-    internal CArchiveException(int cause, string fileName) : base("Archive exception, cause " + cause + ".")
+    internal CArchiveException(int cause) : base("Archive exception, cause " + cause + ".")
     {
         m_cause = cause;
-        m_strFileName = fileName;
     }
 }
 
@@ -214,7 +212,7 @@ internal partial class Module1
 
     internal static unsafe void AfxThrowArchiveException(int cause, char* fileName)
     {
-        throw new CArchiveException(cause, fileName == null ? null : new string(fileName));
+        throw new CArchiveException(cause);
     }
 
     internal static void AfxThrowInvalidArgException()

@@ -135,6 +135,6 @@ internal partial class Module1
     /// </summary>
     internal static uint WaitForSingleObjectEx(int hHandle, uint dwMilliseconds, int bAlertable)
     {
-        return FromHandle<WaitHandle>(hHandle).WaitOne(dwMilliseconds == 0xFFFFFFFFu ? Timeout.Infinite : (int)dwMilliseconds) ? 0u : WAIT_TIMEOUT;
+        return FromHandle<WaitHandle>(hHandle).WaitOne((int)dwMilliseconds) ? 0u : WAIT_TIMEOUT;
     }
 }
