@@ -43,46 +43,46 @@ internal partial class Module1
     {
         for (int i = 0; i < 5; i++)
         {
-            ((ATL.w*)d + i)->Release();
+            ((ATL.CStringW*)d + i)->Release();
         }
     }
 
     internal static unsafe void bmk(ST_SEND_MAILBOX_DETAIL* d, CArchive* ar)
     {
-        bfe(ar, (ATL.w*)d);
-        bfd(ar, *(uint*)((byte*)d + 4));
+        WriteString(ar, (ATL.CStringW*)d);
+        Write(ar, *(uint*)((byte*)d + 4));
     }
 
     internal static unsafe void bmq(ST_SEND_MAILBOX_DETAIL* d, CArchive* ar)
     {
-        bfo(ar, (ATL.w*)d);
-        bfg(ar, (uint*)((byte*)d + 4));
+        ReadString(ar, (ATL.CStringW*)d);
+        Read(ar, (uint*)((byte*)d + 4));
     }
 
     internal static unsafe void bnc(ST_SEND_FOLDER_DETAIL* d, CArchive* ar)
     {
-        bfe(ar, (ATL.w*)d);
-        bfd(ar, *(uint*)((byte*)d + 4));
+        WriteString(ar, (ATL.CStringW*)d);
+        Write(ar, *(uint*)((byte*)d + 4));
     }
 
     internal static unsafe void bnj(ST_SEND_FOLDER_DETAIL* d, CArchive* ar)
     {
-        bfo(ar, (ATL.w*)d);
-        bfg(ar, (uint*)((byte*)d + 4));
+        ReadString(ar, (ATL.CStringW*)d);
+        Read(ar, (uint*)((byte*)d + 4));
     }
 
     internal static unsafe void bnt(ST_SEND_JOB_STATUS_DETAIL* d)
     {
-        ((ATL.w*)d)->Release();
+        ((ATL.CStringW*)d)->Release();
     }
 
     internal static unsafe void bnz(ST_SEND_MAILBOX_DETAIL* d)
     {
-        ((ATL.w*)d)->Release();
+        ((ATL.CStringW*)d)->Release();
     }
 
     internal static unsafe void bob(ST_SEND_FOLDER_DETAIL* d)
     {
-        ((ATL.w*)d)->Release();
+        ((ATL.CStringW*)d)->Release();
     }
 }

@@ -65,7 +65,7 @@ internal partial class Module1
     {
         // The base handler runs before the flag is cleared. Later changes to the flag would be
         // missed if they happened after this point.
-        cgz((CWnd*)d);
+        OnWindowPosChanging((CWnd*)d);
         if (lpwndpos != null)
         {
             // Clear SWP_SHOWWINDOW so the dialog stays hidden.
@@ -90,10 +90,10 @@ internal partial class Module1
     {
     }
 
-    internal static unsafe int btm(CDialog* d, uint nIDTemplate, CWnd* pParentWnd)
+    internal static unsafe int Create(CDialog* d, uint nIDTemplate, CWnd* pParentWnd)
     {
         // Narrows the template ID to 16 bits. IDs above 0xFFFF lose their high bits.
-        return btm(d, (ushort)nIDTemplate, pParentWnd);
+        return Create(d, (ushort)nIDTemplate, pParentWnd);
     }
 
     internal static unsafe void btn(CWnd* d)
@@ -113,7 +113,7 @@ internal partial class Module1
 
     internal static unsafe CRuntimeClass* btr()
     {
-        return che();
+        return GetDialogRuntimeClass();
     }
 
     internal static unsafe void btw(CDlgThreadExportMailboxInO365* d, CDataExchange* pDX)
@@ -127,21 +127,21 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void bmc(ST_FOLDER_DUP_MAP* d, CArchive* ar)
     {
-        bfo(ar, (ATL.w*)d);
-        bfo(ar, (ATL.w*)((byte*)d + 4));
-        bfo(ar, (ATL.w*)((byte*)d + 8));
-        bfo(ar, (ATL.w*)((byte*)d + 12));
-        bfo(ar, (ATL.w*)((byte*)d + 16));
-        bfg(ar, (int*)((byte*)d + 32));
-        bfg(ar, (int*)((byte*)d + 36));
-        bfg(ar, (int*)((byte*)d + 40));
-        bfg(ar, (int*)((byte*)d + 20));
-        bfg(ar, (int*)((byte*)d + 24));
-        bfg(ar, (int*)((byte*)d + 28));
-        bfg(ar, (long*)((byte*)d + 48));
-        bfg(ar, (long*)((byte*)d + 56));
-        bfg(ar, (long*)((byte*)d + 64));
-        bfg(ar, (long*)((byte*)d + 72));
+        ReadString(ar, (ATL.CStringW*)d);
+        ReadString(ar, (ATL.CStringW*)((byte*)d + 4));
+        ReadString(ar, (ATL.CStringW*)((byte*)d + 8));
+        ReadString(ar, (ATL.CStringW*)((byte*)d + 12));
+        ReadString(ar, (ATL.CStringW*)((byte*)d + 16));
+        Read(ar, (int*)((byte*)d + 32));
+        Read(ar, (int*)((byte*)d + 36));
+        Read(ar, (int*)((byte*)d + 40));
+        Read(ar, (int*)((byte*)d + 20));
+        Read(ar, (int*)((byte*)d + 24));
+        Read(ar, (int*)((byte*)d + 28));
+        Read(ar, (long*)((byte*)d + 48));
+        Read(ar, (long*)((byte*)d + 56));
+        Read(ar, (long*)((byte*)d + 64));
+        Read(ar, (long*)((byte*)d + 72));
     }
 
     internal static unsafe void* bmg(ST_FOLDER_DUP_MAP* d, uint A_0)
@@ -166,30 +166,30 @@ internal partial class Module1
     internal static unsafe void bms(ST_SEND_FOLDER_ITEM_DETAIL* d, CArchive* ar)
     {
         // Write Strings
-        bfe(ar, (ATL.w*)d);
-        bfe(ar, (ATL.w*)((byte*)d + 4));
-        bfe(ar, (ATL.w*)((byte*)d + 8));
-        bfe(ar, (ATL.w*)((byte*)d + 12));
-        bfe(ar, (ATL.w*)((byte*)d + 16));
-        bfe(ar, (ATL.w*)((byte*)d + 20));
-        bfe(ar, (ATL.w*)((byte*)d + 24));
-        bfe(ar, (ATL.w*)((byte*)d + 28));
-        bfe(ar, (ATL.w*)((byte*)d + 32));
-        bfd(ar, *(uint*)((byte*)d + 36));
+        WriteString(ar, (ATL.CStringW*)d);
+        WriteString(ar, (ATL.CStringW*)((byte*)d + 4));
+        WriteString(ar, (ATL.CStringW*)((byte*)d + 8));
+        WriteString(ar, (ATL.CStringW*)((byte*)d + 12));
+        WriteString(ar, (ATL.CStringW*)((byte*)d + 16));
+        WriteString(ar, (ATL.CStringW*)((byte*)d + 20));
+        WriteString(ar, (ATL.CStringW*)((byte*)d + 24));
+        WriteString(ar, (ATL.CStringW*)((byte*)d + 28));
+        WriteString(ar, (ATL.CStringW*)((byte*)d + 32));
+        Write(ar, *(uint*)((byte*)d + 36));
     }
 
     internal static unsafe void bmt(ST_SEND_FOLDER_ITEM_DETAIL* d, CArchive* ar)
     {
-        bfo(ar, (ATL.w*)d);
-        bfo(ar, (ATL.w*)((byte*)d + 4));
-        bfo(ar, (ATL.w*)((byte*)d + 8));
-        bfo(ar, (ATL.w*)((byte*)d + 12));
-        bfo(ar, (ATL.w*)((byte*)d + 16));
-        bfo(ar, (ATL.w*)((byte*)d + 20));
-        bfo(ar, (ATL.w*)((byte*)d + 24));
-        bfo(ar, (ATL.w*)((byte*)d + 28));
-        bfo(ar, (ATL.w*)((byte*)d + 32));
-        bfg(ar, (uint*)((byte*)d + 36));
+        ReadString(ar, (ATL.CStringW*)d);
+        ReadString(ar, (ATL.CStringW*)((byte*)d + 4));
+        ReadString(ar, (ATL.CStringW*)((byte*)d + 8));
+        ReadString(ar, (ATL.CStringW*)((byte*)d + 12));
+        ReadString(ar, (ATL.CStringW*)((byte*)d + 16));
+        ReadString(ar, (ATL.CStringW*)((byte*)d + 20));
+        ReadString(ar, (ATL.CStringW*)((byte*)d + 24));
+        ReadString(ar, (ATL.CStringW*)((byte*)d + 28));
+        ReadString(ar, (ATL.CStringW*)((byte*)d + 32));
+        Read(ar, (uint*)((byte*)d + 36));
     }
 
     internal static unsafe bool bmu(ST_SEND_FOLDER_ITEM_DETAIL* d, CArchive* ar)
@@ -266,7 +266,7 @@ internal partial class Module1
             p = 1;
         }
 
-        bfd(ar, (byte)p);
+        Write(ar, (byte)p);
 
         if (*((byte*)d + 1) == 0)
         {
@@ -277,35 +277,35 @@ internal partial class Module1
             l = 1;
         }
 
-        bfd(ar, (byte)l);
-        bfe(ar, (ATL.w*)d + 6);
-        bfe(ar, (ATL.w*)d + 7);
-        bfe(ar, (ATL.w*)d + 8);
-        bfe(ar, (ATL.w*)d + 9);
-        bfd(ar, *((int*)d + 1));
-        bfe(ar, (ATL.w*)d + 2);
-        bfe(ar, (ATL.w*)d + 3);
-        bfe(ar, (ATL.w*)d + 4);
-        bfe(ar, (ATL.w*)d + 5);
-        bfd(ar, *((double*)d + 5));
-        bfd(ar, *((double*)d + 6));
-        bfd(ar, *((double*)d + 7));
-        bfe(ar, (ATL.w*)d + 16);
-        bfe(ar, (ATL.w*)d + 17);
-        bfe(ar, (ATL.w*)d + 18);
-        bfe(ar, (ATL.w*)d + 19);
-        bfd(ar, *((int*)d + 20));
-        bfd(ar, *((int*)d + 21));
-        bfd(ar, *((int*)d + 22));
-        bfd(ar, *((int*)d + 23));
-        bfd(ar, *((int*)d + 24));
-        bfd(ar, *((int*)d + 25));
-        bfd(ar, *((int*)d + 26));
-        bfd(ar, *((int*)d + 27));
-        bfd(ar, *((long*)d + 14));
-        bfd(ar, *((long*)d + 15));
-        bfd(ar, *((long*)d + 16));
-        bfd(ar, *((long*)d + 17));
+        Write(ar, (byte)l);
+        WriteString(ar, (ATL.CStringW*)d + 6);
+        WriteString(ar, (ATL.CStringW*)d + 7);
+        WriteString(ar, (ATL.CStringW*)d + 8);
+        WriteString(ar, (ATL.CStringW*)d + 9);
+        Write(ar, *((int*)d + 1));
+        WriteString(ar, (ATL.CStringW*)d + 2);
+        WriteString(ar, (ATL.CStringW*)d + 3);
+        WriteString(ar, (ATL.CStringW*)d + 4);
+        WriteString(ar, (ATL.CStringW*)d + 5);
+        Write(ar, *((double*)d + 5));
+        Write(ar, *((double*)d + 6));
+        Write(ar, *((double*)d + 7));
+        WriteString(ar, (ATL.CStringW*)d + 16);
+        WriteString(ar, (ATL.CStringW*)d + 17);
+        WriteString(ar, (ATL.CStringW*)d + 18);
+        WriteString(ar, (ATL.CStringW*)d + 19);
+        Write(ar, *((int*)d + 20));
+        Write(ar, *((int*)d + 21));
+        Write(ar, *((int*)d + 22));
+        Write(ar, *((int*)d + 23));
+        Write(ar, *((int*)d + 24));
+        Write(ar, *((int*)d + 25));
+        Write(ar, *((int*)d + 26));
+        Write(ar, *((int*)d + 27));
+        Write(ar, *((long*)d + 14));
+        Write(ar, *((long*)d + 15));
+        Write(ar, *((long*)d + 16));
+        Write(ar, *((long*)d + 17));
     }
 
     internal static unsafe void bon(ST_GSUIT_TO_O365_FILTER* d, CArchive* ar)
@@ -332,7 +332,7 @@ internal partial class Module1
             z = 1;
         }
 
-        bfd(ar, (byte)z);
+        Write(ar, (byte)z);
 
         if (*((byte*)d + 5) == 0)
         {
@@ -342,7 +342,7 @@ internal partial class Module1
         {
             j = 1;
         }
-        bfd(ar, (byte)j);
+        Write(ar, (byte)j);
         if (*((byte*)d + 6) == 0)
         {
             k = 0;
@@ -351,7 +351,7 @@ internal partial class Module1
         {
             k = 1;
         }
-        bfd(ar, (byte)k);
+        Write(ar, (byte)k);
         if (*((byte*)d + 36) == 0)
         {
             m = 0;
@@ -360,7 +360,7 @@ internal partial class Module1
         {
             m = 1;
         }
-        bfd(ar, (byte)m);
+        Write(ar, (byte)m);
         if (*((byte*)d + 37) == 0)
         {
             n = 0;
@@ -369,7 +369,7 @@ internal partial class Module1
         {
             n = 1;
         }
-        bfd(ar, (byte)n);
+        Write(ar, (byte)n);
         if (*((byte*)d + 38) == 0)
         {
             r = 0;
@@ -378,7 +378,7 @@ internal partial class Module1
         {
             r = 1;
         }
-        bfd(ar, (byte)r);
+        Write(ar, (byte)r);
         if (*((byte*)d + 39) == 0)
         {
             q = 0;
@@ -387,7 +387,7 @@ internal partial class Module1
         {
             q = 1;
         }
-        bfd(ar, (byte)q);
+        Write(ar, (byte)q);
         if (*((byte*)d + 40) == 0)
         {
             p = 0;
@@ -396,7 +396,7 @@ internal partial class Module1
         {
             p = 1;
         }
-        bfd(ar, (byte)p);
+        Write(ar, (byte)p);
         if (*((byte*)d + 41) == 0)
         {
             l = 0;
@@ -405,7 +405,7 @@ internal partial class Module1
         {
             l = 1;
         }
-        bfd(ar, (byte)l);
+        Write(ar, (byte)l);
         if (*((byte*)d + 42) == 0)
         {
             cl = 0;
@@ -414,27 +414,27 @@ internal partial class Module1
         {
             cl = 1;
         }
-        bfd(ar, (byte)cl);
-        bfe(ar, (ATL.w*)d + 11);
-        bfe(ar, (ATL.w*)d + 12);
-        bfe(ar, (ATL.w*)d + 13);
-        bfe(ar, (ATL.w*)d + 14);
-        bfd(ar, *((int*)d + 15));
-        bfd(ar, *((int*)d + 16));
-        bfd(ar, *((int*)d + 17));
-        bfd(ar, *((int*)d + 18));
-        bfd(ar, *((int*)d + 19));
-        bfd(ar, *((int*)d + 20));
-        bfd(ar, *((int*)d + 21));
-        bfd(ar, *((int*)d + 22));
-        bfd(ar, *((long*)d + 12));
-        bfd(ar, *((long*)d + 13));
-        bfd(ar, *((long*)d + 14));
-        bfd(ar, *((long*)d + 15));
-        bfd(ar, *((double*)d + 16));
-        bfd(ar, *((double*)d + 17));
-        bfd(ar, *((double*)d + 18));
-        bfd(ar, *((double*)d + 19));
+        Write(ar, (byte)cl);
+        WriteString(ar, (ATL.CStringW*)d + 11);
+        WriteString(ar, (ATL.CStringW*)d + 12);
+        WriteString(ar, (ATL.CStringW*)d + 13);
+        WriteString(ar, (ATL.CStringW*)d + 14);
+        Write(ar, *((int*)d + 15));
+        Write(ar, *((int*)d + 16));
+        Write(ar, *((int*)d + 17));
+        Write(ar, *((int*)d + 18));
+        Write(ar, *((int*)d + 19));
+        Write(ar, *((int*)d + 20));
+        Write(ar, *((int*)d + 21));
+        Write(ar, *((int*)d + 22));
+        Write(ar, *((long*)d + 12));
+        Write(ar, *((long*)d + 13));
+        Write(ar, *((long*)d + 14));
+        Write(ar, *((long*)d + 15));
+        Write(ar, *((double*)d + 16));
+        Write(ar, *((double*)d + 17));
+        Write(ar, *((double*)d + 18));
+        Write(ar, *((double*)d + 19));
     }
 
     internal static unsafe void boq(ST_GOOGLE_DRIVE_TO_ONE_DRIVE_MIGRATION_FILTER* d, CArchive* ar)
@@ -459,7 +459,7 @@ internal partial class Module1
             j = 1;
         }
 
-        bfd(ar, (byte)j);
+        Write(ar, (byte)j);
         if (*((byte*)d + 5) == 0)
         {
             k = 0;
@@ -468,7 +468,7 @@ internal partial class Module1
         {
             k = 1;
         }
-        bfd(ar, (byte)k);
+        Write(ar, (byte)k);
         if (*((byte*)d + 6) == 0)
         {
             m = 0;
@@ -477,7 +477,7 @@ internal partial class Module1
         {
             m = 1;
         }
-        bfd(ar, (byte)m);
+        Write(ar, (byte)m);
         if (*((byte*)d + 7) == 0)
         {
             n = 0;
@@ -486,7 +486,7 @@ internal partial class Module1
         {
             n = 1;
         }
-        bfd(ar, (byte)n);
+        Write(ar, (byte)n);
         if (*((byte*)d + 8) == 0)
         {
             r = 0;
@@ -495,7 +495,7 @@ internal partial class Module1
         {
             r = 1;
         }
-        bfd(ar, (byte)r);
+        Write(ar, (byte)r);
         if (*((byte*)d + 68) == 0)
         {
             q = 0;
@@ -504,7 +504,7 @@ internal partial class Module1
         {
             q = 1;
         }
-        bfd(ar, (byte)q);
+        Write(ar, (byte)q);
         if (*((byte*)d + 69) == 0)
         {
             p = 0;
@@ -513,7 +513,7 @@ internal partial class Module1
         {
             p = 1;
         }
-        bfd(ar, (byte)p);
+        Write(ar, (byte)p);
         // The byte at offset 71 is written before the byte at offset 70. A matching reader has to
         // keep this swap, or the two flags trade places.
         if (*((byte*)d + 71) == 0)
@@ -524,7 +524,7 @@ internal partial class Module1
         {
             l = 1;
         }
-        bfd(ar, (byte)l);
+        Write(ar, (byte)l);
         if (*((byte*)d + 70) == 0)
         {
             cl = 0;
@@ -533,11 +533,11 @@ internal partial class Module1
         {
             cl = 1;
         }
-        bfd(ar, (byte)cl);
+        Write(ar, (byte)cl);
         // The double at index 10 and the int at index 19 sit between the flag bytes. Moving them
         // changes the position of every later field in the stream.
-        bfd(ar, *((double*)d + 10));
-        bfd(ar, *((int*)d + 19));
+        Write(ar, *((double*)d + 10));
+        Write(ar, *((int*)d + 19));
         if (*((byte*)d + 72) == 0)
         {
             t = 0;
@@ -546,8 +546,8 @@ internal partial class Module1
         {
             t = 1;
         }
-        bfd(ar, (byte)t);
-        bfd(ar, *((int*)d + 22));
+        Write(ar, (byte)t);
+        Write(ar, *((int*)d + 22));
         if (*((byte*)d + 92) == 0)
         {
             z = 0;
@@ -556,7 +556,7 @@ internal partial class Module1
         {
             z = 1;
         }
-        bfd(ar, (byte)z);
+        Write(ar, (byte)z);
         if (*((byte*)d + 93) == 0)
         {
             j = 0;
@@ -565,27 +565,27 @@ internal partial class Module1
         {
             j = 1;
         }
-        bfd(ar, (byte)j);
-        bfe(ar, (ATL.w*)d + 24);
-        bfe(ar, (ATL.w*)d + 25);
-        bfe(ar, (ATL.w*)d + 26);
-        bfe(ar, (ATL.w*)d + 27);
-        bfd(ar, *((int*)d + 28));
-        bfd(ar, *((int*)d + 29));
-        bfd(ar, *((int*)d + 30));
-        bfd(ar, *((int*)d + 31));
-        bfd(ar, *((int*)d + 32));
-        bfd(ar, *((int*)d + 33));
-        bfd(ar, *((int*)d + 34));
-        bfd(ar, *((int*)d + 35));
-        bfd(ar, *((long*)d + 18));
-        bfd(ar, *((long*)d + 19));
-        bfd(ar, *((long*)d + 20));
-        bfd(ar, *((long*)d + 21));
-        bfd(ar, *((double*)d + 22));
-        bfd(ar, *((double*)d + 23));
-        bfd(ar, *((double*)d + 24));
-        bfd(ar, *((double*)d + 25));
+        Write(ar, (byte)j);
+        WriteString(ar, (ATL.CStringW*)d + 24);
+        WriteString(ar, (ATL.CStringW*)d + 25);
+        WriteString(ar, (ATL.CStringW*)d + 26);
+        WriteString(ar, (ATL.CStringW*)d + 27);
+        Write(ar, *((int*)d + 28));
+        Write(ar, *((int*)d + 29));
+        Write(ar, *((int*)d + 30));
+        Write(ar, *((int*)d + 31));
+        Write(ar, *((int*)d + 32));
+        Write(ar, *((int*)d + 33));
+        Write(ar, *((int*)d + 34));
+        Write(ar, *((int*)d + 35));
+        Write(ar, *((long*)d + 18));
+        Write(ar, *((long*)d + 19));
+        Write(ar, *((long*)d + 20));
+        Write(ar, *((long*)d + 21));
+        Write(ar, *((double*)d + 22));
+        Write(ar, *((double*)d + 23));
+        Write(ar, *((double*)d + 24));
+        Write(ar, *((double*)d + 25));
     }
 
     internal static unsafe bool bot(ST_FILTER_DATE_RANGE* d, CArchive* ar)
@@ -595,35 +595,36 @@ internal partial class Module1
         {
             // Each date is stored as a full COleDateTime value. The second one is the next
             // member, right after the first.
-            cgv(ar, *((ATL.COleDateTime*)d));
-            cgv(ar, *((ATL.COleDateTime*)d + 1));
+            WriteDate(ar, *((ATL.COleDateTime*)d));
+            WriteDate(ar, *((ATL.COleDateTime*)d + 1));
         }
         else
         {
-            cgw(ar, (ATL.COleDateTime*)d);
-            cgw(ar, (ATL.COleDateTime*)d + 1);
+            ReadDate(ar, (ATL.COleDateTime*)d);
+            ReadDate(ar, (ATL.COleDateTime*)d + 1);
         }
         return false;
     }
 
     /// <summary>
-    /// The name string and the int go in the direction the archive mode picks. bdu and bgc receive
-    /// the same archive in both modes, so their nested data follows the name and int in the stream.
+    /// The name string and the int go in the direction the archive mode picks.
+    /// SerializeDivideRecurrenceArray and SerializeByDataArray receive the same archive in both
+    /// modes, so their nested data follows the name and int in the stream.
     /// </summary>
     internal static unsafe bool bow(ST_GSUIT_TO_O365_MB_NAME* d, CArchive* ar)
     {
         if ((*(int*)((byte*)ar + 24) & 0x1) == 0)
         {
-            bfe(ar, (ATL.w*)((byte*)d + 8));
-            bfd(ar, *((int*)d + 3));
+            WriteString(ar, (ATL.CStringW*)((byte*)d + 8));
+            Write(ar, *((int*)d + 3));
         }
         else
         {
-            bfo(ar, (ATL.w*)((byte*)d + 8));
-            bfg(ar, (int*)((byte*)d + 12));
+            ReadString(ar, (ATL.CStringW*)((byte*)d + 8));
+            Read(ar, (int*)((byte*)d + 12));
         }
-        bdu(*((int*)d + 0), ar);
-        bgc(*((int*)d + 1), ar);
+        SerializeDivideRecurrenceArray(*((int*)d + 0), ar);
+        SerializeByDataArray(*((int*)d + 1), ar);
         return false;
     }
 
@@ -658,28 +659,28 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void boz(ST_MIGRATION_JOB_THREAD_COUNT* d, CArchive* ar)
     {
-        bfg(ar, (int*)d + 0);
-        bfg(ar, (int*)d + 1);
-        bfg(ar, (int*)d + 2);
-        bfg(ar, (int*)d + 3);
-        bfo(ar, (ATL.w*)d + 4);
-        bfo(ar, (ATL.w*)d + 5);
-        bfo(ar, (ATL.w*)d + 6);
-        bfo(ar, (ATL.w*)d + 7);
-        bfg(ar, (int*)d + 8);
-        bfg(ar, (int*)d + 9);
-        bfg(ar, (int*)d + 10);
-        bfg(ar, (int*)d + 11);
-        bfg(ar, (int*)d + 12);
-        bfg(ar, (int*)d + 13);
-        bfg(ar, (long*)d + 7);
-        bfg(ar, (long*)d + 8);
-        bfg(ar, (long*)d + 9);
-        bfg(ar, (long*)d + 10);
-        bfg(ar, (double*)d + 11);
-        bfg(ar, (double*)d + 12);
-        bfg(ar, (double*)d + 13);
-        bfg(ar, (double*)d + 14);
+        Read(ar, (int*)d + 0);
+        Read(ar, (int*)d + 1);
+        Read(ar, (int*)d + 2);
+        Read(ar, (int*)d + 3);
+        ReadString(ar, (ATL.CStringW*)d + 4);
+        ReadString(ar, (ATL.CStringW*)d + 5);
+        ReadString(ar, (ATL.CStringW*)d + 6);
+        ReadString(ar, (ATL.CStringW*)d + 7);
+        Read(ar, (int*)d + 8);
+        Read(ar, (int*)d + 9);
+        Read(ar, (int*)d + 10);
+        Read(ar, (int*)d + 11);
+        Read(ar, (int*)d + 12);
+        Read(ar, (int*)d + 13);
+        Read(ar, (long*)d + 7);
+        Read(ar, (long*)d + 8);
+        Read(ar, (long*)d + 9);
+        Read(ar, (long*)d + 10);
+        Read(ar, (double*)d + 11);
+        Read(ar, (double*)d + 12);
+        Read(ar, (double*)d + 13);
+        Read(ar, (double*)d + 14);
         boy(d);
     }
 
@@ -688,28 +689,28 @@ internal partial class Module1
         // The counts are corrected before storing, so the archive never holds a thread count
         // outside 1 to 10. The write order below must mirror the read order in boz.
         boy(d);
-        bfd(ar, *((int*)d + 0));
-        bfd(ar, *((int*)d + 1));
-        bfd(ar, *((int*)d + 2));
-        bfd(ar, *((int*)d + 3));
-        bfe(ar, (ATL.w*)d + 4);
-        bfe(ar, (ATL.w*)d + 5);
-        bfe(ar, (ATL.w*)d + 6);
-        bfe(ar, (ATL.w*)d + 7);
-        bfd(ar, *((int*)d + 8));
-        bfd(ar, *((int*)d + 9));
-        bfd(ar, *((int*)d + 10));
-        bfd(ar, *((int*)d + 11));
-        bfd(ar, *((int*)d + 12));
-        bfd(ar, *((int*)d + 13));
-        bfd(ar, *((long*)d + 7));
-        bfd(ar, *((long*)d + 8));
-        bfd(ar, *((long*)d + 9));
-        bfd(ar, *((long*)d + 10));
-        bfd(ar, *((double*)d + 11));
-        bfd(ar, *((double*)d + 12));
-        bfd(ar, *((double*)d + 13));
-        bfd(ar, *((double*)d + 14));
+        Write(ar, *((int*)d + 0));
+        Write(ar, *((int*)d + 1));
+        Write(ar, *((int*)d + 2));
+        Write(ar, *((int*)d + 3));
+        WriteString(ar, (ATL.CStringW*)d + 4);
+        WriteString(ar, (ATL.CStringW*)d + 5);
+        WriteString(ar, (ATL.CStringW*)d + 6);
+        WriteString(ar, (ATL.CStringW*)d + 7);
+        Write(ar, *((int*)d + 8));
+        Write(ar, *((int*)d + 9));
+        Write(ar, *((int*)d + 10));
+        Write(ar, *((int*)d + 11));
+        Write(ar, *((int*)d + 12));
+        Write(ar, *((int*)d + 13));
+        Write(ar, *((long*)d + 7));
+        Write(ar, *((long*)d + 8));
+        Write(ar, *((long*)d + 9));
+        Write(ar, *((long*)d + 10));
+        Write(ar, *((double*)d + 11));
+        Write(ar, *((double*)d + 12));
+        Write(ar, *((double*)d + 13));
+        Write(ar, *((double*)d + 14));
     }
 
     /// <summary>
@@ -877,12 +878,12 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void bqq(en* d, char* key, char* newValue)
+    internal static unsafe void bqq(CMapStringToString* d, char* key, char* newValue)
     {
-        cea(bqp(d, key), newValue);
+        Assign(GetOrAdd(d, key), newValue);
     }
 
-    internal static unsafe void bqx(std.ex* d)
+    internal static unsafe void bqx(std.list* d)
     {
         uint l = (uint)(*((int*)d + 1));
         if (l != 0u)
@@ -902,7 +903,7 @@ internal partial class Module1
         *((int*)d + 4) = 0;
         *((int*)d + 2) = 0;
         *((int*)d + 1) = 0;
-        cfp(*((int*)d + 5));
+        FreeDataChain(*((int*)d + 5));
         *((int*)d + 5) = 0;
     }
 
@@ -917,7 +918,7 @@ internal partial class Module1
         *((int*)d + 4) = 0;
         *((int*)d + 2) = 0;
         *((int*)d + 1) = 0;
-        cfp(*((int*)d + 5));
+        FreeDataChain(*((int*)d + 5));
         *((int*)d + 5) = 0;
     }
 
@@ -949,7 +950,7 @@ internal partial class Module1
                     t = (uint)l;
                 }
 
-                cgh(ar, p, t * 4u);
+                Write(ar, p, t * 4u);
                 l -= t;
                 p = (ST_DIVIDE_RECURRENCE_DATA**)((byte*)p + t * 4u);
             }
@@ -973,7 +974,7 @@ internal partial class Module1
                 uint m = n * 4u;
                 // A short read throws an end-of-file archive exception, so partly loaded data is
                 // never returned silently.
-                if (cgj(ar, r, m) != m)
+                if (Read(ar, r, m) != m)
                 {
                     AfxThrowArchiveException(ArchiveExceptionEndOfFile, null);
                 }
@@ -1009,7 +1010,7 @@ internal partial class Module1
                     t = (uint)l;
                 }
 
-                cgh(ar, p, t * 4u);
+                Write(ar, p, t * 4u);
                 l -= t;
                 p = (ST_BYDATA_DATA**)((byte*)p + t * 4u);
             }
@@ -1031,7 +1032,7 @@ internal partial class Module1
                 }
 
                 uint m = n * 4u;
-                if (cgj(ar, r, m) != m)
+                if (Read(ar, r, m) != m)
                 {
                     AfxThrowArchiveException(ArchiveExceptionEndOfFile, null);
                 }
@@ -1042,10 +1043,10 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Returns 1 when ces reports 0 for the string and the pointed-to char pointer. Null arguments
+    /// Returns 1 when Compare reports 0 for the string and the pointed-to char pointer. Null arguments
     /// throw before anything is dereferenced.
     /// </summary>
-    internal static unsafe int bql(ATL.w* pElement1, char** pElement2)
+    internal static unsafe int bql(ATL.CStringW* pElement1, char** pElement2)
     {
         if (pElement1 == null || pElement2 == null)
         {
@@ -1053,32 +1054,32 @@ internal partial class Module1
         }
 
         char* l = *((char**)pElement2);
-        if (ces(pElement1, l) == 0)
+        if (Compare(pElement1, l) == 0)
         {
             return 1;
         }
         return 0;
     }
 
-    internal static unsafe std.eu* bqz(std.ew* d, uint _Count)
+    internal static unsafe std._List_node* bqz(std.allocator* d, uint _Count)
     {
         // 0x15555555 * 12 is the largest element count whose byte size still fits in 32 bits.
-        // Larger counts go to bjf first.
+        // Larger counts go to ThrowBadArrayNewLength first.
         if (_Count > 0x15555555u)
         {
-            bjf();
+            ThrowBadArrayNewLength();
         }
 
         uint l = (uint)(_Count * 12);
-        // Requests of 4096 bytes or more take the bik path, and smaller nonzero requests use plain
-        // new. A count of 0 returns null.
+        // Requests of 4096 bytes or more take the AllocateAligned path, and smaller nonzero
+        // requests use plain new. A count of 0 returns null.
         if (l >= 4096)
         {
-            return (std.eu*)bik(l);
+            return (std._List_node*)AllocateAligned(l);
         }
         else if (l != 0)
         {
-            return (std.eu*)@new(l);
+            return (std._List_node*)@new(l);
         }
         else
         {
@@ -1092,21 +1093,21 @@ internal partial class Module1
     internal static unsafe void brp(ST_ONLINE_LICENSE_REGISTORY* d, ST_ONLINE_LICENSE_REGISTORY* objST_ONLINE_LICENSE_REGISTORY)
     {
         *((int*)d + 0) = *((int*)objST_ONLINE_LICENSE_REGISTORY + 0);
-        cea((ATL.w*)d + 1, (ATL.w*)objST_ONLINE_LICENSE_REGISTORY + 1);
-        cea((ATL.w*)d + 2, (ATL.w*)objST_ONLINE_LICENSE_REGISTORY + 2);
-        cea((ATL.w*)d + 3, (ATL.w*)objST_ONLINE_LICENSE_REGISTORY + 3);
-        cea((ATL.w*)d + 4, (ATL.w*)objST_ONLINE_LICENSE_REGISTORY + 4);
-        cea((ATL.w*)d + 5, (ATL.w*)objST_ONLINE_LICENSE_REGISTORY + 5);
-        cea((ATL.w*)d + 6, (ATL.w*)objST_ONLINE_LICENSE_REGISTORY + 6);
-        cea((ATL.w*)d + 7, (ATL.w*)objST_ONLINE_LICENSE_REGISTORY + 7);
-        cea((ATL.w*)d + 8, (ATL.w*)objST_ONLINE_LICENSE_REGISTORY + 8);
-        cea((ATL.w*)d + 9, (ATL.w*)objST_ONLINE_LICENSE_REGISTORY + 9);
-        cea((ATL.w*)d + 11, (ATL.w*)objST_ONLINE_LICENSE_REGISTORY + 11);
-        cea((ATL.w*)d + 12, (ATL.w*)objST_ONLINE_LICENSE_REGISTORY + 12);
-        cea((ATL.w*)d + 13, (ATL.w*)objST_ONLINE_LICENSE_REGISTORY + 13);
-        cea((ATL.w*)d + 14, (ATL.w*)objST_ONLINE_LICENSE_REGISTORY + 14);
-        cea((ATL.w*)d + 15, (ATL.w*)objST_ONLINE_LICENSE_REGISTORY + 15);
-        cea((ATL.w*)d + 10, (ATL.w*)objST_ONLINE_LICENSE_REGISTORY + 10);
+        Assign((ATL.CStringW*)d + 1, (ATL.CStringW*)objST_ONLINE_LICENSE_REGISTORY + 1);
+        Assign((ATL.CStringW*)d + 2, (ATL.CStringW*)objST_ONLINE_LICENSE_REGISTORY + 2);
+        Assign((ATL.CStringW*)d + 3, (ATL.CStringW*)objST_ONLINE_LICENSE_REGISTORY + 3);
+        Assign((ATL.CStringW*)d + 4, (ATL.CStringW*)objST_ONLINE_LICENSE_REGISTORY + 4);
+        Assign((ATL.CStringW*)d + 5, (ATL.CStringW*)objST_ONLINE_LICENSE_REGISTORY + 5);
+        Assign((ATL.CStringW*)d + 6, (ATL.CStringW*)objST_ONLINE_LICENSE_REGISTORY + 6);
+        Assign((ATL.CStringW*)d + 7, (ATL.CStringW*)objST_ONLINE_LICENSE_REGISTORY + 7);
+        Assign((ATL.CStringW*)d + 8, (ATL.CStringW*)objST_ONLINE_LICENSE_REGISTORY + 8);
+        Assign((ATL.CStringW*)d + 9, (ATL.CStringW*)objST_ONLINE_LICENSE_REGISTORY + 9);
+        Assign((ATL.CStringW*)d + 11, (ATL.CStringW*)objST_ONLINE_LICENSE_REGISTORY + 11);
+        Assign((ATL.CStringW*)d + 12, (ATL.CStringW*)objST_ONLINE_LICENSE_REGISTORY + 12);
+        Assign((ATL.CStringW*)d + 13, (ATL.CStringW*)objST_ONLINE_LICENSE_REGISTORY + 13);
+        Assign((ATL.CStringW*)d + 14, (ATL.CStringW*)objST_ONLINE_LICENSE_REGISTORY + 14);
+        Assign((ATL.CStringW*)d + 15, (ATL.CStringW*)objST_ONLINE_LICENSE_REGISTORY + 15);
+        Assign((ATL.CStringW*)d + 10, (ATL.CStringW*)objST_ONLINE_LICENSE_REGISTORY + 10);
     }
 
     internal static unsafe void brn(CDravilixLogWriter* d)
@@ -1153,7 +1154,7 @@ internal partial class Module1
 
     internal static unsafe CRuntimeClass* bst()
     {
-        CRuntimeClass* cRuntimeClass = che();
+        CRuntimeClass* cRuntimeClass = GetDialogRuntimeClass();
         return cRuntimeClass;
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for ATL's CStringW and COleDateTime, in the 32-bit layout the first commit reaches by
-// offset, with the CString members it calls (cea assigns, ces compares).
+// offset, with the CString members it calls (Assign and Compare).
 using System;
 using System.Runtime.InteropServices;
 
@@ -10,7 +10,7 @@ namespace ATL
     /// address of 0 is the empty string, so zeroed memory holds empty strings.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 4)]
-    internal unsafe struct w
+    internal unsafe struct CStringW
     {
         private uint m_pszData;
 
@@ -53,19 +53,19 @@ namespace ATL
 
 internal partial class Module1
 {
-    internal static unsafe ATL.w* cea(ATL.w* d, char* psz)
+    internal static unsafe ATL.CStringW* Assign(ATL.CStringW* d, char* psz)
     {
         d->Assign(psz == null ? null : new string(psz));
         return d;
     }
 
-    internal static unsafe ATL.w* cea(ATL.w* d, ATL.w* src)
+    internal static unsafe ATL.CStringW* Assign(ATL.CStringW* d, ATL.CStringW* src)
     {
         d->Assign(src->ToString());
         return d;
     }
 
-    internal static unsafe int ces(ATL.w* d, char* psz)
+    internal static unsafe int Compare(ATL.CStringW* d, char* psz)
     {
         return Math.Sign(string.CompareOrdinal(d->ToString(), new string(psz)));
     }

@@ -78,7 +78,7 @@ internal partial class Module1
     /// The STL's allocation of 4096 bytes and more. Blocks start on a page, so they are 32-byte
     /// aligned as it asks.
     /// </summary>
-    internal static unsafe void* bik(uint size)
+    internal static unsafe void* AllocateAligned(uint size)
     {
         return @new(size);
     }
@@ -86,7 +86,7 @@ internal partial class Module1
     /// <summary>
     /// The STL's "bad array new length": the requested count does not fit the allocator.
     /// </summary>
-    internal static void bjf()
+    internal static void ThrowBadArrayNewLength()
     {
         throw new OutOfMemoryException("bad array new length");
     }

@@ -52,7 +52,7 @@ internal class CArchiveException : Exception
 /// key, value}.
 /// </summary>
 [StructLayout(LayoutKind.Sequential, Size = 4)]
-internal struct en
+internal struct CMapStringToString
 {
 }
 
@@ -135,7 +135,7 @@ internal partial class Module1
     /// <summary>
     /// CArchive::Write.
     /// </summary>
-    internal static unsafe void cgh(CArchive* ar, void* lpBuf, uint nMax)
+    internal static unsafe void Write(CArchive* ar, void* lpBuf, uint nMax)
     {
         ar->File.Write(new ReadOnlySpan<byte>(lpBuf, checked((int)nMax)));
     }
@@ -143,7 +143,7 @@ internal partial class Module1
     /// <summary>
     /// CArchive::Read: the bytes read, fewer than asked at the stream's end.
     /// </summary>
-    internal static unsafe uint cgj(CArchive* ar, void* lpBuf, uint nMax)
+    internal static unsafe uint Read(CArchive* ar, void* lpBuf, uint nMax)
     {
         return (uint)ar->File.ReadAtLeast(new Span<byte>(lpBuf, checked((int)nMax)), (int)nMax, false);
     }
@@ -151,17 +151,17 @@ internal partial class Module1
     /// <summary>
     /// CArchive::operator&lt;&lt; for plain values, raw and little-endian.
     /// </summary>
-    internal static unsafe void bfd<T>(CArchive* ar, T value) where T : unmanaged
+    internal static unsafe void Write<T>(CArchive* ar, T value) where T : unmanaged
     {
-        cgh(ar, &value, (uint)sizeof(T));
+        Write(ar, &value, (uint)sizeof(T));
     }
 
     /// <summary>
     /// CArchive::operator&gt;&gt; for plain values; a short read is the end of the file.
     /// </summary>
-    internal static unsafe void bfg<T>(CArchive* ar, T* value) where T : unmanaged
+    internal static unsafe void Read<T>(CArchive* ar, T* value) where T : unmanaged
     {
-        if (cgj(ar, value, (uint)sizeof(T)) != (uint)sizeof(T))
+        if (Read(ar, value, (uint)sizeof(T)) != (uint)sizeof(T))
         {
             AfxThrowArchiveException(ArchiveExceptionEndOfFile, null);
         }
@@ -170,24 +170,24 @@ internal partial class Module1
     /// <summary>
     /// Stores a CString as its length, then its UTF-16 text.
     /// </summary>
-    internal static unsafe void bfe(CArchive* ar, ATL.w* s)
+    internal static unsafe void WriteString(CArchive* ar, ATL.CStringW* s)
     {
         string text = s->ToString();
-        bfd(ar, text.Length);
+        Write(ar, text.Length);
         fixed (char* chars = text)
         {
-            cgh(ar, chars, (uint)text.Length * 2u);
+            Write(ar, chars, (uint)text.Length * 2u);
         }
     }
 
-    internal static unsafe void bfo(CArchive* ar, ATL.w* s)
+    internal static unsafe void ReadString(CArchive* ar, ATL.CStringW* s)
     {
         int length;
-        bfg(ar, &length);
+        Read(ar, &length);
         char[] chars = new char[length];
         fixed (char* buffer = chars)
         {
-            if (cgj(ar, buffer, (uint)length * 2u) != (uint)length * 2u)
+            if (Read(ar, buffer, (uint)length * 2u) != (uint)length * 2u)
             {
                 AfxThrowArchiveException(ArchiveExceptionEndOfFile, null);
             }
@@ -198,16 +198,16 @@ internal partial class Module1
     /// <summary>
     /// Stores a COleDateTime as its status, then its date.
     /// </summary>
-    internal static unsafe void cgv(CArchive* ar, ATL.COleDateTime dateSrc)
+    internal static unsafe void WriteDate(CArchive* ar, ATL.COleDateTime dateSrc)
     {
-        bfd(ar, dateSrc.m_status);
-        bfd(ar, dateSrc.m_dt);
+        Write(ar, dateSrc.m_status);
+        Write(ar, dateSrc.m_dt);
     }
 
-    internal static unsafe void cgw(CArchive* ar, ATL.COleDateTime* dateSrc)
+    internal static unsafe void ReadDate(CArchive* ar, ATL.COleDateTime* dateSrc)
     {
-        bfg(ar, &dateSrc->m_status);
-        bfg(ar, &dateSrc->m_dt);
+        Read(ar, &dateSrc->m_status);
+        Read(ar, &dateSrc->m_dt);
     }
 
     internal static unsafe void AfxThrowArchiveException(int cause, char* fileName)
@@ -224,26 +224,26 @@ internal partial class Module1
     /// CMap::operator[]: the value stored under the key, added as an empty string when the key is
     /// new.
     /// </summary>
-    internal static unsafe ATL.w* bqp(en* d, char* key)
+    internal static unsafe ATL.CStringW* GetOrAdd(CMapStringToString* d, char* key)
     {
         for (uint block = *(uint*)d; block != 0; block = *(uint*)block)
         {
-            if (bql((ATL.w*)(block + 4), &key) != 0)
+            if (bql((ATL.CStringW*)(block + 4), &key) != 0)
             {
-                return (ATL.w*)(block + 8);
+                return (ATL.CStringW*)(block + 8);
             }
         }
         uint added = (uint)@new(12u);
         *(uint*)added = *(uint*)d;
-        cea((ATL.w*)(added + 4), key);
+        Assign((ATL.CStringW*)(added + 4), key);
         *(uint*)d = added;
-        return (ATL.w*)(added + 8);
+        return (ATL.CStringW*)(added + 8);
     }
 
     /// <summary>
     /// CPlex::FreeDataChain: frees each block of the chain, the next block's address being at 0.
     /// </summary>
-    internal static unsafe void cfp(int p)
+    internal static unsafe void FreeDataChain(int p)
     {
         while (p != 0)
         {
@@ -256,9 +256,9 @@ internal partial class Module1
     /// <summary>
     /// CArray&lt;ST_DIVIDE_RECURRENCE_DATA*&gt;::Serialize, for the array at the 32-bit address given.
     /// </summary>
-    internal static unsafe void bdu(int A_0, CArchive* ar)
+    internal static unsafe void SerializeDivideRecurrenceArray(int arrayAddress, CArchive* ar)
     {
-        int* array = (int*)(uint)A_0;
+        int* array = (int*)(uint)arrayAddress;
         SerializeArrayCount(array, ar);
         bpw(ar, (ST_DIVIDE_RECURRENCE_DATA**)(uint)array[1], array[2]);
     }
@@ -266,9 +266,9 @@ internal partial class Module1
     /// <summary>
     /// CArray&lt;ST_BYDATA_DATA*&gt;::Serialize, for the array at the 32-bit address given.
     /// </summary>
-    internal static unsafe void bgc(int A_0, CArchive* ar)
+    internal static unsafe void SerializeByDataArray(int arrayAddress, CArchive* ar)
     {
-        int* array = (int*)(uint)A_0;
+        int* array = (int*)(uint)arrayAddress;
         SerializeArrayCount(array, ar);
         bqd(ar, (ST_BYDATA_DATA**)(uint)array[1], array[2]);
     }
@@ -281,11 +281,11 @@ internal partial class Module1
     {
         if ((ar->m_nMode & CArchive.load) == 0)
         {
-            bfd(ar, array[2]);
+            Write(ar, array[2]);
             return;
         }
         int count;
-        bfg(ar, &count);
+        Read(ar, &count);
         if (array[1] != 0)
         {
             delete((uint)array[1], 0);
@@ -298,20 +298,20 @@ internal partial class Module1
     /// <summary>
     /// CWnd::OnWindowPosChanging's default handling, which the stand-in's windows do not need.
     /// </summary>
-    internal static unsafe void cgz(CWnd* d)
+    internal static unsafe void OnWindowPosChanging(CWnd* d)
     {
     }
 
     /// <summary>
     /// CDialog::Create by template id: makes the window and stores its handle at offset 32.
     /// </summary>
-    internal static unsafe int btm(CDialog* d, ushort lpszTemplateName, CWnd* pParentWnd)
+    internal static unsafe int Create(CDialog* d, ushort lpszTemplateName, CWnd* pParentWnd)
     {
         *(int*)((byte*)d + 32) = CreateDialogW(lpszTemplateName, pParentWnd == null ? 0 : *(int*)((byte*)pParentWnd + 32));
         return 1;
     }
 
-    internal static unsafe CRuntimeClass* che()
+    internal static unsafe CRuntimeClass* GetDialogRuntimeClass()
     {
         return CDialog.classCDialog;
     }

@@ -7,7 +7,7 @@ namespace std
     /// A list: {proxy 0, head node 4, size 8}.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 12)]
-    internal struct ex
+    internal struct list
     {
     }
 
@@ -15,14 +15,14 @@ namespace std
     /// A list node: {next 0, prev 4, value 8}.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 12)]
-    internal struct eu
+    internal struct _List_node
     {
     }
 
     /// <summary>
     /// The node allocator, which holds no state.
     /// </summary>
-    internal struct ew
+    internal struct allocator
     {
     }
 }

@@ -43,11 +43,11 @@ internal static unsafe class Archives
 
     internal static string Text(void* record, int index)
     {
-        return ((ATL.w*)record + index)->ToString();
+        return ((ATL.CStringW*)record + index)->ToString();
     }
 
     internal static void SetText(void* record, int index, string text)
     {
-        ((ATL.w*)record + index)->Assign(text);
+        ((ATL.CStringW*)record + index)->Assign(text);
     }
 }

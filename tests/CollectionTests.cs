@@ -7,22 +7,22 @@ public unsafe class CollectionTests
     [Fact]
     public void StringMapSetsOverwritesAndReadsKeys()
     {
-        en* map = New<en>();
+        CMapStringToString* map = New<CMapStringToString>();
         fixed (char* alpha = "alpha", beta = "beta", one = "1", two = "2", three = "3")
         {
             Module1.bqq(map, alpha, one);
             Module1.bqq(map, beta, two);
             Module1.bqq(map, alpha, three);
 
-            Assert.Equal("3", Module1.bqp(map, alpha)->ToString());
-            Assert.Equal("2", Module1.bqp(map, beta)->ToString());
+            Assert.Equal("3", Module1.GetOrAdd(map, alpha)->ToString());
+            Assert.Equal("2", Module1.GetOrAdd(map, beta)->ToString());
         }
     }
 
     [Fact]
     public void CompareElementsMatchesWholeStringsOnly()
     {
-        ATL.w key = default;
+        ATL.CStringW key = default;
         key.Assign("alpha");
         fixed (char* same = "alpha", other = "alphA")
         {
@@ -68,8 +68,8 @@ public unsafe class CollectionTests
     [Fact]
     public void NodeAllocatorServesSmallAndLargeRequestsAndTheListFreesItsHead()
     {
-        std.eu* small = Module1.bqz(null, 2u);
-        std.eu* large = Module1.bqz(null, 342u);
+        std._List_node* small = Module1.bqz(null, 2u);
+        std._List_node* large = Module1.bqz(null, 342u);
 
         Assert.True(BlockSize((uint)small) >= 24u);
         Assert.True(BlockSize((uint)large) >= 4104u);
@@ -77,7 +77,7 @@ public unsafe class CollectionTests
         Assert.True(Module1.bqz(null, 0u) == null);
         Assert.Throws<OutOfMemoryException>(() => Module1.bqz(null, 0x15555556u));
 
-        std.ex* list = New<std.ex>();
+        std.list* list = New<std.list>();
         *((uint*)list + 1) = (uint)small;
         Module1.bqx(list);
         Assert.Equal(0u, BlockSize((uint)small));

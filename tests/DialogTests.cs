@@ -9,7 +9,7 @@ public unsafe class DialogTests
     private static CDlgThreadExportAllMailboxes* NewDialog()
     {
         CDlgThreadExportAllMailboxes* dialog = New<CDlgThreadExportAllMailboxes>();
-        Module1.btm((CDialog*)dialog, 0x10081u, null);
+        Module1.Create((CDialog*)dialog, 0x10081u, null);
         *(int*)((byte*)dialog + 184) = Module1.CreateEventW(null, 1, 0, null);
         return dialog;
     }
