@@ -12,7 +12,7 @@ internal static class Program
             Console.Error.WriteLine("usage: Example <text file>");
             return 2;
         }
-        Console.WriteLine(Module1.bpi(null, File.ReadAllText(args[0])));
+        Console.WriteLine(Module1.ConvertTextToHtml(null, File.ReadAllText(args[0])));
 
         string archivePath = Path.Combine(Path.GetTempPath(), "thread-count.arc");
         ST_MIGRATION_JOB_THREAD_COUNT stored = default;
@@ -20,7 +20,7 @@ internal static class Program
         using (FileStream file = File.Create(archivePath))
         {
             CArchive ar = new CArchive(file, CArchive.store);
-            Module1.box(&stored, &ar);
+            Module1.Store(&stored, &ar);
             ar.Close();
         }
 
@@ -28,7 +28,7 @@ internal static class Program
         using (FileStream file = File.OpenRead(archivePath))
         {
             CArchive ar = new CArchive(file, CArchive.load);
-            Module1.boz(&loaded, &ar);
+            Module1.Load(&loaded, &ar);
             ar.Close();
         }
         File.Delete(archivePath);

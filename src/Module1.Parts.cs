@@ -3,13 +3,13 @@ internal partial class Module1
     // The export job's status, written by the export thread: 3 while it runs, 1 when it is done.
     internal static volatile uint g_dwJobRunningStatus;
 
-    // The one log writer that bse hands out.
-    internal static unsafe CLogWriter* arx;
+    // The one log writer that GetLogWriter hands out.
+    internal static unsafe CLogWriter* g_pLogWriter;
 
     /// <summary>
     /// Returns true when the handle is signalled within the time.
     /// </summary>
-    internal static bool bzo(int hHandle, int dwMilliseconds, bool bAlertable)
+    internal static bool WaitForSignal(int hHandle, int dwMilliseconds, bool bAlertable)
     {
         return WaitForSingleObjectEx(hHandle, (uint)dwMilliseconds, bAlertable ? 1 : 0) == 0u;
     }
@@ -26,12 +26,12 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe AFX_MSGMAP* bta()
+    internal static unsafe AFX_MSGMAP* GetThisMessageMap()
     {
         return CDlgThreadExportAllMailboxes.messageMap;
     }
 
-    internal static unsafe CLogWriter* bsd(CLogWriter* d)
+    internal static unsafe CLogWriter* Construct(CLogWriter* d)
     {
         return d;
     }
@@ -39,7 +39,7 @@ internal partial class Module1
     /// <summary>
     /// Releases the five CStrings at the start of the record.
     /// </summary>
-    internal static unsafe void bmf(ST_FOLDER_DUP_MAP* d)
+    internal static unsafe void ReleaseMembers(ST_FOLDER_DUP_MAP* d)
     {
         for (int i = 0; i < 5; i++)
         {
@@ -47,41 +47,41 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void bmk(ST_SEND_MAILBOX_DETAIL* d, CArchive* ar)
+    internal static unsafe void Store(ST_SEND_MAILBOX_DETAIL* d, CArchive* ar)
     {
         WriteString(ar, (ATL.CStringW*)d);
         Write(ar, *(uint*)((byte*)d + 4));
     }
 
-    internal static unsafe void bmq(ST_SEND_MAILBOX_DETAIL* d, CArchive* ar)
+    internal static unsafe void Load(ST_SEND_MAILBOX_DETAIL* d, CArchive* ar)
     {
         ReadString(ar, (ATL.CStringW*)d);
         Read(ar, (uint*)((byte*)d + 4));
     }
 
-    internal static unsafe void bnc(ST_SEND_FOLDER_DETAIL* d, CArchive* ar)
+    internal static unsafe void Store(ST_SEND_FOLDER_DETAIL* d, CArchive* ar)
     {
         WriteString(ar, (ATL.CStringW*)d);
         Write(ar, *(uint*)((byte*)d + 4));
     }
 
-    internal static unsafe void bnj(ST_SEND_FOLDER_DETAIL* d, CArchive* ar)
+    internal static unsafe void Load(ST_SEND_FOLDER_DETAIL* d, CArchive* ar)
     {
         ReadString(ar, (ATL.CStringW*)d);
         Read(ar, (uint*)((byte*)d + 4));
     }
 
-    internal static unsafe void bnt(ST_SEND_JOB_STATUS_DETAIL* d)
+    internal static unsafe void ReleaseMembers(ST_SEND_JOB_STATUS_DETAIL* d)
     {
         ((ATL.CStringW*)d)->Release();
     }
 
-    internal static unsafe void bnz(ST_SEND_MAILBOX_DETAIL* d)
+    internal static unsafe void ReleaseMembers(ST_SEND_MAILBOX_DETAIL* d)
     {
         ((ATL.CStringW*)d)->Release();
     }
 
-    internal static unsafe void bob(ST_SEND_FOLDER_DETAIL* d)
+    internal static unsafe void ReleaseMembers(ST_SEND_FOLDER_DETAIL* d)
     {
         ((ATL.CStringW*)d)->Release();
     }

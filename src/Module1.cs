@@ -8,12 +8,12 @@ internal partial class Module1
 
     /// <summary>
     /// Pumps dialog messages between waits on the handle stored at offset 184, so the dialog keeps
-    /// responding while it waits. Each wait lasts up to 200 ms, and the loop ends only when bzo
-    /// returns true.
+    /// responding while it waits. Each wait lasts up to 200 ms, and the loop ends only when
+    /// WaitForSignal returns true.
     /// </summary>
-    internal static unsafe void btk(CDlgThreadExportAllMailboxes* d)
+    internal static unsafe void WaitForExport(CDlgThreadExportAllMailboxes* d)
     {
-        while (!bzo(*(int*)((byte*)d + 184), 200, true))
+        while (!WaitForSignal(*(int*)((byte*)d + 184), 200, true))
         {
             AllMBExportMessageLoop(d);
         }
@@ -23,7 +23,7 @@ internal partial class Module1
     /// Blocks while g_dwJobRunningStatus is 3. It returns 1 only if the status it finally reads is
     /// 1, and 0 for any other status.
     /// </summary>
-    internal static unsafe int bti(CDlgThreadExportAllMailboxes* d)
+    internal static unsafe int WaitForJob(CDlgThreadExportAllMailboxes* d)
     {
         uint r;
         var result = 0;
@@ -53,15 +53,15 @@ internal partial class Module1
         return r == 1u ? 1 : 0;
     }
 
-    internal static unsafe void bth(CDlgThreadExportAllMailboxes* d)
+    internal static unsafe void WaitForExportAndPostDone(CDlgThreadExportAllMailboxes* d)
     {
-        // The message is posted only after the wait loop in btk has ended, so whatever handles
-        // 0x510 runs after that wait is over.
-        btk(d);
+        // The message is posted only after the wait loop in WaitForExport has ended, so whatever
+        // handles 0x510 runs after that wait is over.
+        WaitForExport(d);
         PostMessageW(*(int*)((byte*)d + 32), 0x510, 0, 0);
     }
 
-    internal static unsafe void btl(CDlgThreadExportAllMailboxes* d, tagWINDOWPOS* lpwndpos)
+    internal static unsafe void OnWindowPosChanging(CDlgThreadExportAllMailboxes* d, tagWINDOWPOS* lpwndpos)
     {
         // The base handler runs before the flag is cleared. Later changes to the flag would be
         // missed if they happened after this point.
@@ -73,13 +73,13 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void bsy(CDlgThreadExportAllMailboxes* d, CDataExchange* pDX)
+    internal static unsafe void DoDataExchange(CDlgThreadExportAllMailboxes* d, CDataExchange* pDX)
     {
     }
 
-    internal static unsafe AFX_MSGMAP* bsz(CDlgThreadExportAllMailboxes* d)
+    internal static unsafe AFX_MSGMAP* GetMessageMap(CDlgThreadExportAllMailboxes* d)
     {
-        return bta();
+        return GetThisMessageMap();
     }
 
     internal static unsafe void btd(CDlgThreadExportAllMailboxes* d)
@@ -96,17 +96,17 @@ internal partial class Module1
         return Create(d, (ushort)nIDTemplate, pParentWnd);
     }
 
-    internal static unsafe void btn(CWnd* d)
+    internal static unsafe void EnableWindow(CWnd* d)
     {
         EnableWindow(*(int*)((byte*)d + 32), 1);
     }
 
-    internal static unsafe void bto(CWnd* d)
+    internal static unsafe void DisableWindow(CWnd* d)
     {
         EnableWindow(*(int*)((byte*)d + 32), 0);
     }
 
-    internal static unsafe int btp(CEvent* d)
+    internal static unsafe int ResetEvent(CEvent* d)
     {
         return ResetEvent(*((int*)d + 1));
     }
@@ -116,7 +116,7 @@ internal partial class Module1
         return GetDialogRuntimeClass();
     }
 
-    internal static unsafe void btw(CDlgThreadExportMailboxInO365* d, CDataExchange* pDX)
+    internal static unsafe void DoDataExchange(CDlgThreadExportMailboxInO365* d, CDataExchange* pDX)
     {
     }
 
@@ -125,7 +125,7 @@ internal partial class Module1
     /// those at 20, 24 and 28, so the writer must emit them in this same order, not in memory
     /// order.
     /// </summary>
-    internal static unsafe void bmc(ST_FOLDER_DUP_MAP* d, CArchive* ar)
+    internal static unsafe void Load(ST_FOLDER_DUP_MAP* d, CArchive* ar)
     {
         ReadString(ar, (ATL.CStringW*)d);
         ReadString(ar, (ATL.CStringW*)((byte*)d + 4));
@@ -144,13 +144,13 @@ internal partial class Module1
         Read(ar, (long*)((byte*)d + 72));
     }
 
-    internal static unsafe void* bmg(ST_FOLDER_DUP_MAP* d, uint A_0)
+    internal static unsafe void* Delete(ST_FOLDER_DUP_MAP* d, uint A_0)
     {
-        bmf(d);
+        ReleaseMembers(d);
 
         // Bit 0 of the flag decides whether the 0x50-byte block is freed. Without it only the
-        // cleanup in bmf runs. The pointer is returned in both cases, even when its memory has
-        // been freed.
+        // cleanup in ReleaseMembers runs. The pointer is returned in both cases, even when its
+        // memory has been freed.
         if ((A_0 & 0x1) != 0)
         {
             delete(d, 0x50u);
@@ -160,10 +160,10 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Field order here must match the read order in bmt exactly. The archive has no field tags, so
-    /// any reorder shifts every later value.
+    /// Field order here must match the read order in Load exactly. The archive has no field tags,
+    /// so any reorder shifts every later value.
     /// </summary>
-    internal static unsafe void bms(ST_SEND_FOLDER_ITEM_DETAIL* d, CArchive* ar)
+    internal static unsafe void Store(ST_SEND_FOLDER_ITEM_DETAIL* d, CArchive* ar)
     {
         // Write Strings
         WriteString(ar, (ATL.CStringW*)d);
@@ -178,7 +178,7 @@ internal partial class Module1
         Write(ar, *(uint*)((byte*)d + 36));
     }
 
-    internal static unsafe void bmt(ST_SEND_FOLDER_ITEM_DETAIL* d, CArchive* ar)
+    internal static unsafe void Load(ST_SEND_FOLDER_ITEM_DETAIL* d, CArchive* ar)
     {
         ReadString(ar, (ATL.CStringW*)d);
         ReadString(ar, (ATL.CStringW*)((byte*)d + 4));
@@ -192,60 +192,60 @@ internal partial class Module1
         Read(ar, (uint*)((byte*)d + 36));
     }
 
-    internal static unsafe bool bmu(ST_SEND_FOLDER_ITEM_DETAIL* d, CArchive* ar)
+    internal static unsafe bool Serialize(ST_SEND_FOLDER_ITEM_DETAIL* d, CArchive* ar)
     {
         // Bit 0 of the archive flags at offset 24 is clear when storing and set when loading. The
         // same test is used by every serializer in this file.
         if ((*(int*)((byte*)ar + 24) & 0x1) == 0)
         {
-            bms(d, ar);
+            Store(d, ar);
         }
         else
         {
-            bmt(d, ar);
+            Load(d, ar);
         }
         return true;
     }
 
-    internal static unsafe bool bmr(ST_SEND_MAILBOX_DETAIL* d, CArchive* ar)
+    internal static unsafe bool Serialize(ST_SEND_MAILBOX_DETAIL* d, CArchive* ar)
     {
         if ((*(int*)((byte*)ar + 24) & 0x1) == 0)
         {
-            bmk(d, ar);
+            Store(d, ar);
         }
         else
         {
-            bmq(d, ar);
+            Load(d, ar);
         }
         return true;
     }
 
-    internal static unsafe bool bnk(ST_SEND_FOLDER_DETAIL* d, CArchive* ar)
+    internal static unsafe bool Serialize(ST_SEND_FOLDER_DETAIL* d, CArchive* ar)
     {
         if ((*(int*)((byte*)ar + 24) & 0x1) == 0)
         {
-            bnc(d, ar);
+            Store(d, ar);
         }
         else
         {
-            bnj(d, ar);
+            Load(d, ar);
         }
         return true;
     }
 
-    internal static unsafe void bns(ST_SEND_JOB_STATUS_DETAIL* d)
+    internal static unsafe void Destroy(ST_SEND_JOB_STATUS_DETAIL* d)
     {
-        bnt(d);
+        ReleaseMembers(d);
     }
 
-    internal static unsafe void bny(ST_SEND_MAILBOX_DETAIL* d)
+    internal static unsafe void Destroy(ST_SEND_MAILBOX_DETAIL* d)
     {
-        bnz(d);
+        ReleaseMembers(d);
     }
 
-    internal static unsafe void boa(ST_SEND_FOLDER_DETAIL* d)
+    internal static unsafe void Destroy(ST_SEND_FOLDER_DETAIL* d)
     {
-        bob(d);
+        ReleaseMembers(d);
     }
 
     /// <summary>
@@ -253,7 +253,7 @@ internal partial class Module1
     /// is stored as 1. Strings 6 to 9 are written before strings 2 to 5, and the reader has to
     /// follow that order.
     /// </summary>
-    internal static unsafe void bol(ST_GSUIT_TO_O365_MIGRATION_JOB* d, CArchive* ar)
+    internal static unsafe void Store(ST_GSUIT_TO_O365_MIGRATION_JOB* d, CArchive* ar)
     {
         int p;
         int l;
@@ -308,7 +308,7 @@ internal partial class Module1
         Write(ar, *((long*)d + 17));
     }
 
-    internal static unsafe void bon(ST_GSUIT_TO_O365_FILTER* d, CArchive* ar)
+    internal static unsafe void Store(ST_GSUIT_TO_O365_FILTER* d, CArchive* ar)
     {
         int cl;
         int l;
@@ -437,7 +437,7 @@ internal partial class Module1
         Write(ar, *((double*)d + 19));
     }
 
-    internal static unsafe void boq(ST_GOOGLE_DRIVE_TO_ONE_DRIVE_MIGRATION_FILTER* d, CArchive* ar)
+    internal static unsafe void Store(ST_GOOGLE_DRIVE_TO_ONE_DRIVE_MIGRATION_FILTER* d, CArchive* ar)
     {
         int t;
         int cl;
@@ -588,7 +588,7 @@ internal partial class Module1
         Write(ar, *((double*)d + 25));
     }
 
-    internal static unsafe bool bot(ST_FILTER_DATE_RANGE* d, CArchive* ar)
+    internal static unsafe bool Serialize(ST_FILTER_DATE_RANGE* d, CArchive* ar)
     {
         // (IsStoring)
         if ((*(int*)((byte*)ar + 24) & 0x1) == 0)
@@ -611,7 +611,7 @@ internal partial class Module1
     /// SerializeDivideRecurrenceArray and SerializeByDataArray receive the same archive in both
     /// modes, so their nested data follows the name and int in the stream.
     /// </summary>
-    internal static unsafe bool bow(ST_GSUIT_TO_O365_MB_NAME* d, CArchive* ar)
+    internal static unsafe bool Serialize(ST_GSUIT_TO_O365_MB_NAME* d, CArchive* ar)
     {
         if ((*(int*)((byte*)ar + 24) & 0x1) == 0)
         {
@@ -633,7 +633,7 @@ internal partial class Module1
     /// reset to 5, not clamped to the nearest end. For example, 0 becomes 5, 12 becomes 5, and 7
     /// stays 7.
     /// </summary>
-    internal static unsafe void boy(ST_MIGRATION_JOB_THREAD_COUNT* d)
+    internal static unsafe void CorrectThreadCounts(ST_MIGRATION_JOB_THREAD_COUNT* d)
     {
         if (*((int*)d + 2) <= 0)
         {
@@ -657,7 +657,7 @@ internal partial class Module1
     /// The counts are corrected after loading, so out-of-range values from a stored file never
     /// reach the caller.
     /// </summary>
-    internal static unsafe void boz(ST_MIGRATION_JOB_THREAD_COUNT* d, CArchive* ar)
+    internal static unsafe void Load(ST_MIGRATION_JOB_THREAD_COUNT* d, CArchive* ar)
     {
         Read(ar, (int*)d + 0);
         Read(ar, (int*)d + 1);
@@ -681,14 +681,14 @@ internal partial class Module1
         Read(ar, (double*)d + 12);
         Read(ar, (double*)d + 13);
         Read(ar, (double*)d + 14);
-        boy(d);
+        CorrectThreadCounts(d);
     }
 
-    internal static unsafe void box(ST_MIGRATION_JOB_THREAD_COUNT* d, CArchive* ar)
+    internal static unsafe void Store(ST_MIGRATION_JOB_THREAD_COUNT* d, CArchive* ar)
     {
         // The counts are corrected before storing, so the archive never holds a thread count
-        // outside 1 to 10. The write order below must mirror the read order in boz.
-        boy(d);
+        // outside 1 to 10. The write order below must mirror the read order in Load.
+        CorrectThreadCounts(d);
         Write(ar, *((int*)d + 0));
         Write(ar, *((int*)d + 1));
         Write(ar, *((int*)d + 2));
@@ -717,7 +717,7 @@ internal partial class Module1
     /// The extension match ignores case but needs the URL to end with the extension. For example,
     /// "a.PNG" matches, but "a.png?x=1" does not.
     /// </summary>
-    internal static unsafe bool bph(CDravilixGsuiteItemConversion* d, string url)
+    internal static unsafe bool IsImageUrl(CDravilixGsuiteItemConversion* d, string url)
     {
         string[] l = new string[6];
         l[0] = ".jpg";
@@ -743,7 +743,7 @@ internal partial class Module1
     /// become mailto links. CRLF or LF becomes &lt;br/&gt;, and every other character is
     /// HTML-encoded. Null or empty input comes back unchanged, with no html or body wrapper.
     /// </summary>
-    internal static unsafe string bpi(CDravilixGsuiteItemConversion* d, string input)
+    internal static unsafe string ConvertTextToHtml(CDravilixGsuiteItemConversion* d, string input)
     {
         if (string.IsNullOrEmpty(input))
         {
@@ -780,7 +780,7 @@ internal partial class Module1
                 }
 
                 string im2 = input.Substring(im, l - im);
-                if (bph(d, im2))
+                if (IsImageUrl(d, im2))
                 {
                     p.Append("<img src=\"");
                     AppendHtmlEncoded(p, im2);
@@ -878,12 +878,12 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void bqq(CMapStringToString* d, char* key, char* newValue)
+    internal static unsafe void SetAt(CMapStringToString* d, char* key, char* newValue)
     {
         Assign(GetOrAdd(d, key), newValue);
     }
 
-    internal static unsafe void bqx(std.list* d)
+    internal static unsafe void FreeHeadNode(std.list* d)
     {
         uint l = (uint)(*((int*)d + 1));
         if (l != 0u)
@@ -892,7 +892,7 @@ internal partial class Module1
         }
     }
 
-    internal static unsafe void bqa(el* d)
+    internal static unsafe void RemoveAll(el* d)
     {
         el.CNode* l = (el.CNode*)*(uint*)((byte*)d + 4);
         while (l != null)
@@ -907,7 +907,7 @@ internal partial class Module1
         *((int*)d + 5) = 0;
     }
 
-    internal static unsafe void bqh(em* d)
+    internal static unsafe void RemoveAll(em* d)
     {
         em.CNode* l = (em.CNode*)*(uint*)((byte*)d + 4);
         while (l != null)
@@ -927,7 +927,7 @@ internal partial class Module1
     /// 0x1FFFFFFF elements, so the byte count t*4 (at most 0x7FFFFFFC) cannot overflow a uint. A
     /// null array is allowed only when nCount is 0.
     /// </summary>
-    internal static unsafe void bpw(CArchive* ar, ST_DIVIDE_RECURRENCE_DATA** pElements, int nCount)
+    internal static unsafe void SerializeElements(CArchive* ar, ST_DIVIDE_RECURRENCE_DATA** pElements, int nCount)
     {
         if (nCount != 0 && pElements == null)
         {
@@ -985,9 +985,9 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Same chunked raw copy as bpw, for ST_BYDATA_DATA pointers.
+    /// The same chunked raw copy as the overload above, for ST_BYDATA_DATA pointers.
     /// </summary>
-    internal static unsafe void bqd(CArchive* ar, ST_BYDATA_DATA** pElements, int nCount)
+    internal static unsafe void SerializeElements(CArchive* ar, ST_BYDATA_DATA** pElements, int nCount)
     {
         if (nCount != 0 && pElements == null)
         {
@@ -1043,10 +1043,10 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// Returns 1 when Compare reports 0 for the string and the pointed-to char pointer. Null arguments
-    /// throw before anything is dereferenced.
+    /// Returns 1 when Compare reports 0 for the string and the pointed-to char pointer. Null
+    /// arguments throw before anything is dereferenced.
     /// </summary>
-    internal static unsafe int bql(ATL.CStringW* pElement1, char** pElement2)
+    internal static unsafe int CompareElements(ATL.CStringW* pElement1, char** pElement2)
     {
         if (pElement1 == null || pElement2 == null)
         {
@@ -1061,7 +1061,7 @@ internal partial class Module1
         return 0;
     }
 
-    internal static unsafe std._List_node* bqz(std.allocator* d, uint _Count)
+    internal static unsafe std._List_node* Allocate(std.allocator* d, uint _Count)
     {
         // 0x15555555 * 12 is the largest element count whose byte size still fits in 32 bits.
         // Larger counts go to ThrowBadArrayNewLength first.
@@ -1116,11 +1116,11 @@ internal partial class Module1
 
     /// <summary>
     /// Creates the log writer on the first call and returns the same instance afterwards. If the
-    /// allocation yields null, arx stays null and the next call tries again.
+    /// allocation yields null, g_pLogWriter stays null and the next call tries again.
     /// </summary>
-    internal static unsafe CLogWriter* bse()
+    internal static unsafe CLogWriter* GetLogWriter()
     {
-        if (arx == null)
+        if (g_pLogWriter == null)
         {
             CLogWriter* l;
             CLogWriter* p = (CLogWriter*)@new(1u);
@@ -1129,7 +1129,7 @@ internal partial class Module1
             {
                 if (p != null)
                 {
-                    l = bsd(p);
+                    l = Construct(p);
                 }
                 else
                 {
@@ -1146,10 +1146,10 @@ internal partial class Module1
                     delete(p, 1u);
                 }
             }
-            arx = l;
+            g_pLogWriter = l;
         }
 
-        return arx;
+        return g_pLogWriter;
     }
 
     internal static unsafe CRuntimeClass* bst()

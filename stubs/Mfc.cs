@@ -228,7 +228,7 @@ internal partial class Module1
     {
         for (uint block = *(uint*)d; block != 0; block = *(uint*)block)
         {
-            if (bql((ATL.CStringW*)(block + 4), &key) != 0)
+            if (CompareElements((ATL.CStringW*)(block + 4), &key) != 0)
             {
                 return (ATL.CStringW*)(block + 8);
             }
@@ -254,13 +254,14 @@ internal partial class Module1
     }
 
     /// <summary>
-    /// CArray&lt;ST_DIVIDE_RECURRENCE_DATA*&gt;::Serialize, for the array at the 32-bit address given.
+    /// CArray&lt;ST_DIVIDE_RECURRENCE_DATA*&gt;::Serialize, for the array at the 32-bit address
+    /// given.
     /// </summary>
     internal static unsafe void SerializeDivideRecurrenceArray(int arrayAddress, CArchive* ar)
     {
         int* array = (int*)(uint)arrayAddress;
         SerializeArrayCount(array, ar);
-        bpw(ar, (ST_DIVIDE_RECURRENCE_DATA**)(uint)array[1], array[2]);
+        SerializeElements(ar, (ST_DIVIDE_RECURRENCE_DATA**)(uint)array[1], array[2]);
     }
 
     /// <summary>
@@ -270,7 +271,7 @@ internal partial class Module1
     {
         int* array = (int*)(uint)arrayAddress;
         SerializeArrayCount(array, ar);
-        bqd(ar, (ST_BYDATA_DATA**)(uint)array[1], array[2]);
+        SerializeElements(ar, (ST_BYDATA_DATA**)(uint)array[1], array[2]);
     }
 
     /// <summary>

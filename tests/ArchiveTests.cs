@@ -18,10 +18,10 @@ public unsafe class ArchiveTests
         *((long*)stored + 10) = 10L;
         *((double*)stored + 14) = 1.5;
 
-        MemoryStream stream = Store(ar => Module1.box(stored, ar));
+        MemoryStream stream = Store(ar => Module1.Store(stored, ar));
         Assert.Equal(5, BitConverter.ToInt32(stream.ToArray(), 8));
         ST_MIGRATION_JOB_THREAD_COUNT* loaded = New<ST_MIGRATION_JOB_THREAD_COUNT>();
-        Load(stream, ar => Module1.boz(loaded, ar));
+        Load(stream, ar => Module1.Load(loaded, ar));
 
         int* back = (int*)loaded;
         Assert.Equal(new[] { 1, 0, 5, 7, 13 }, new[] { back[0], back[1], back[2], back[3], back[13] });
@@ -44,7 +44,7 @@ public unsafe class ArchiveTests
         stream.Position = 0;
         ST_MIGRATION_JOB_THREAD_COUNT* loaded = New<ST_MIGRATION_JOB_THREAD_COUNT>();
 
-        Load(stream, ar => Module1.boz(loaded, ar));
+        Load(stream, ar => Module1.Load(loaded, ar));
 
         Assert.Equal(5, ((int*)loaded)[2]);
         Assert.Equal(7, ((int*)loaded)[3]);
@@ -68,18 +68,18 @@ public unsafe class ArchiveTests
 
         MemoryStream stream = Store(ar =>
         {
-            Module1.bmu(item, ar);
-            Module1.bmr(mailbox, ar);
-            Module1.bnk(folder, ar);
+            Module1.Serialize(item, ar);
+            Module1.Serialize(mailbox, ar);
+            Module1.Serialize(folder, ar);
         });
         ST_SEND_FOLDER_ITEM_DETAIL* itemBack = New<ST_SEND_FOLDER_ITEM_DETAIL>();
         ST_SEND_MAILBOX_DETAIL* mailboxBack = New<ST_SEND_MAILBOX_DETAIL>();
         ST_SEND_FOLDER_DETAIL* folderBack = New<ST_SEND_FOLDER_DETAIL>();
         Load(stream, ar =>
         {
-            Module1.bmu(itemBack, ar);
-            Module1.bmr(mailboxBack, ar);
-            Module1.bnk(folderBack, ar);
+            Module1.Serialize(itemBack, ar);
+            Module1.Serialize(mailboxBack, ar);
+            Module1.Serialize(folderBack, ar);
         });
 
         for (int i = 0; i < 9; i++)
@@ -105,9 +105,9 @@ public unsafe class ArchiveTests
         }
         uint[] names = { *(uint*)job, *(uint*)mailbox, *(uint*)folder };
 
-        Module1.bns((ST_SEND_JOB_STATUS_DETAIL*)job);
-        Module1.bny((ST_SEND_MAILBOX_DETAIL*)mailbox);
-        Module1.boa((ST_SEND_FOLDER_DETAIL*)folder);
+        Module1.Destroy((ST_SEND_JOB_STATUS_DETAIL*)job);
+        Module1.Destroy((ST_SEND_MAILBOX_DETAIL*)mailbox);
+        Module1.Destroy((ST_SEND_FOLDER_DETAIL*)folder);
 
         Assert.Equal(new uint[3], new[] { *(uint*)job, *(uint*)mailbox, *(uint*)folder });
         Assert.All(names, name => Assert.Equal(0u, BlockSize(name)));
@@ -134,7 +134,7 @@ public unsafe class ArchiveTests
         stream.Position = 0;
         ST_FOLDER_DUP_MAP* map = New<ST_FOLDER_DUP_MAP>();
 
-        Load(stream, ar => Module1.bmc(map, ar));
+        Load(stream, ar => Module1.Load(map, ar));
 
         for (int i = 0; i < 5; i++)
         {
@@ -157,12 +157,12 @@ public unsafe class ArchiveTests
         SetText(map, 4, "name");
         uint name = *((uint*)map + 4);
 
-        Assert.True(Module1.bmg(map, 0u) == map);
+        Assert.True(Module1.Delete(map, 0u) == map);
         Assert.NotEqual(0u, BlockSize((uint)map));
         Assert.Equal("", Text(map, 4));
         Assert.Equal(0u, BlockSize(name));
 
-        Module1.bmg(map, 1u);
+        Module1.Delete(map, 1u);
         Assert.Equal(0u, BlockSize((uint)map));
     }
 
@@ -191,9 +191,9 @@ public unsafe class ArchiveTests
         {
             switch (store)
             {
-                case 0: Module1.bol((ST_GSUIT_TO_O365_MIGRATION_JOB*)record, ar); break;
-                case 1: Module1.bon((ST_GSUIT_TO_O365_FILTER*)record, ar); break;
-                default: Module1.boq((ST_GOOGLE_DRIVE_TO_ONE_DRIVE_MIGRATION_FILTER*)record, ar); break;
+                case 0: Module1.Store((ST_GSUIT_TO_O365_MIGRATION_JOB*)record, ar); break;
+                case 1: Module1.Store((ST_GSUIT_TO_O365_FILTER*)record, ar); break;
+                default: Module1.Store((ST_GOOGLE_DRIVE_TO_ONE_DRIVE_MIGRATION_FILTER*)record, ar); break;
             }
         }));
 
@@ -231,9 +231,9 @@ public unsafe class ArchiveTests
         range[1].m_dt = 45100.25;
         range[1].m_status = 1;
 
-        MemoryStream stream = Store(ar => Module1.bot((ST_FILTER_DATE_RANGE*)range, ar));
+        MemoryStream stream = Store(ar => Module1.Serialize((ST_FILTER_DATE_RANGE*)range, ar));
         ATL.COleDateTime* loaded = (ATL.COleDateTime*)New<ST_FILTER_DATE_RANGE>();
-        Load(stream, ar => Module1.bot((ST_FILTER_DATE_RANGE*)loaded, ar));
+        Load(stream, ar => Module1.Serialize((ST_FILTER_DATE_RANGE*)loaded, ar));
 
         Assert.Equal((45000.5, 0), (loaded[0].m_dt, loaded[0].m_status));
         Assert.Equal((45100.25, 1), (loaded[1].m_dt, loaded[1].m_status));
@@ -248,11 +248,11 @@ public unsafe class ArchiveTests
         SetText(stored, 2, "mailbox");
         *((int*)stored + 3) = 9;
 
-        MemoryStream stream = Store(ar => Module1.bow(stored, ar));
+        MemoryStream stream = Store(ar => Module1.Serialize(stored, ar));
         ST_GSUIT_TO_O365_MB_NAME* loaded = New<ST_GSUIT_TO_O365_MB_NAME>();
         *(int*)loaded = NewArray();
         *((int*)loaded + 1) = NewArray();
-        Load(stream, ar => Module1.bow(loaded, ar));
+        Load(stream, ar => Module1.Serialize(loaded, ar));
 
         Assert.Equal("mailbox", Text(loaded, 2));
         Assert.Equal(9, *((int*)loaded + 3));
@@ -286,16 +286,16 @@ public unsafe class ArchiveTests
         int* elements = stackalloc int[2];
         Load(new MemoryStream(new byte[6]), ar =>
         {
-            Assert.Equal(3, Assert.Throws<CArchiveException>(() => Module1.bpw(ar, (ST_DIVIDE_RECURRENCE_DATA**)elements, 2)).m_cause);
+            Assert.Equal(3, Assert.Throws<CArchiveException>(() => Module1.SerializeElements(ar, (ST_DIVIDE_RECURRENCE_DATA**)elements, 2)).m_cause);
         });
         Load(new MemoryStream(new byte[6]), ar =>
         {
-            Assert.Equal(3, Assert.Throws<CArchiveException>(() => Module1.bqd(ar, (ST_BYDATA_DATA**)elements, 2)).m_cause);
+            Assert.Equal(3, Assert.Throws<CArchiveException>(() => Module1.SerializeElements(ar, (ST_BYDATA_DATA**)elements, 2)).m_cause);
         });
         Store(ar =>
         {
-            Assert.Throws<ArgumentException>(() => Module1.bpw(ar, null, 1));
-            Assert.Throws<ArgumentException>(() => Module1.bqd(ar, null, 1));
+            Assert.Throws<ArgumentException>(() => Module1.SerializeElements(ar, (ST_DIVIDE_RECURRENCE_DATA**)null, 1));
+            Assert.Throws<ArgumentException>(() => Module1.SerializeElements(ar, (ST_BYDATA_DATA**)null, 1));
         });
     }
 }

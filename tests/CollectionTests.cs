@@ -10,9 +10,9 @@ public unsafe class CollectionTests
         CMapStringToString* map = New<CMapStringToString>();
         fixed (char* alpha = "alpha", beta = "beta", one = "1", two = "2", three = "3")
         {
-            Module1.bqq(map, alpha, one);
-            Module1.bqq(map, beta, two);
-            Module1.bqq(map, alpha, three);
+            Module1.SetAt(map, alpha, one);
+            Module1.SetAt(map, beta, two);
+            Module1.SetAt(map, alpha, three);
 
             Assert.Equal("3", Module1.GetOrAdd(map, alpha)->ToString());
             Assert.Equal("2", Module1.GetOrAdd(map, beta)->ToString());
@@ -28,9 +28,9 @@ public unsafe class CollectionTests
         {
             char* sameKey = same;
             char* otherKey = other;
-            Assert.Equal(1, Module1.bql(&key, &sameKey));
-            Assert.Equal(0, Module1.bql(&key, &otherKey));
-            Assert.Throws<ArgumentException>(() => Module1.bql(null, null));
+            Assert.Equal(1, Module1.CompareElements(&key, &sameKey));
+            Assert.Equal(0, Module1.CompareElements(&key, &otherKey));
+            Assert.Throws<ArgumentException>(() => Module1.CompareElements(null, null));
         }
     }
 
@@ -40,8 +40,8 @@ public unsafe class CollectionTests
         byte* first = NewList(out uint firstBlock);
         byte* second = NewList(out uint secondBlock);
 
-        Module1.bqa((el*)first);
-        Module1.bqh((em*)second);
+        Module1.RemoveAll((el*)first);
+        Module1.RemoveAll((em*)second);
 
         Assert.Equal(new byte[20], new Span<byte>(first + 4, 20).ToArray());
         Assert.Equal(new byte[20], new Span<byte>(second + 4, 20).ToArray());
@@ -68,18 +68,18 @@ public unsafe class CollectionTests
     [Fact]
     public void NodeAllocatorServesSmallAndLargeRequestsAndTheListFreesItsHead()
     {
-        std._List_node* small = Module1.bqz(null, 2u);
-        std._List_node* large = Module1.bqz(null, 342u);
+        std._List_node* small = Module1.Allocate(null, 2u);
+        std._List_node* large = Module1.Allocate(null, 342u);
 
         Assert.True(BlockSize((uint)small) >= 24u);
         Assert.True(BlockSize((uint)large) >= 4104u);
         Assert.Equal(0u, (uint)large % 32u);
-        Assert.True(Module1.bqz(null, 0u) == null);
-        Assert.Throws<OutOfMemoryException>(() => Module1.bqz(null, 0x15555556u));
+        Assert.True(Module1.Allocate(null, 0u) == null);
+        Assert.Throws<OutOfMemoryException>(() => Module1.Allocate(null, 0x15555556u));
 
         std.list* list = New<std.list>();
         *((uint*)list + 1) = (uint)small;
-        Module1.bqx(list);
+        Module1.FreeHeadNode(list);
         Assert.Equal(0u, BlockSize((uint)small));
     }
 }

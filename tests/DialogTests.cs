@@ -40,7 +40,7 @@ public unsafe class DialogTests
         int exportEvent = *(int*)((byte*)dialog + 184);
         Thread thread = FinishOncePumped(Window(dialog), () => Module1.SetEvent(exportEvent));
 
-        Module1.bth(dialog);
+        Module1.WaitForExportAndPostDone(dialog);
         thread.Join();
 
         tagMSG msg;
@@ -58,7 +58,7 @@ public unsafe class DialogTests
         Module1.g_dwJobRunningStatus = 3u;
         Thread thread = FinishOncePumped(Window(dialog), () => Module1.g_dwJobRunningStatus = finalStatus);
 
-        Assert.Equal(expected, Module1.bti(dialog));
+        Assert.Equal(expected, Module1.WaitForJob(dialog));
         thread.Join();
     }
 
@@ -70,9 +70,9 @@ public unsafe class DialogTests
         tagMSG msg;
 
         Module1.g_dwJobRunningStatus = 1u;
-        Assert.Equal(1, Module1.bti(dialog));
+        Assert.Equal(1, Module1.WaitForJob(dialog));
         Module1.g_dwJobRunningStatus = 0u;
-        Assert.Equal(0, Module1.bti(dialog));
+        Assert.Equal(0, Module1.WaitForJob(dialog));
         Assert.Equal(1, Module1.PeekMessageW(&msg, 0, 0, 0, Module1.PM_REMOVE));
     }
 
@@ -83,16 +83,16 @@ public unsafe class DialogTests
         int window = Window(dialog);
         Assert.Equal((ushort)0x81, ((Module1.Window)Module1.Handles[window - 1]).Template);
 
-        Module1.bto((CWnd*)dialog);
+        Module1.DisableWindow((CWnd*)dialog);
         Assert.Equal(0, Module1.IsWindowEnabled(window));
-        Module1.btn((CWnd*)dialog);
+        Module1.EnableWindow((CWnd*)dialog);
         Assert.Equal(1, Module1.IsWindowEnabled(window));
 
         int* position = stackalloc int[7];
         position[6] = 0x40 | 0x3;
-        Module1.btl(dialog, (tagWINDOWPOS*)position);
+        Module1.OnWindowPosChanging(dialog, (tagWINDOWPOS*)position);
         Assert.Equal(0x3, position[6]);
-        Module1.btl(dialog, null);
+        Module1.OnWindowPosChanging(dialog, null);
     }
 
     [Fact]
@@ -103,7 +103,7 @@ public unsafe class DialogTests
         Module1.SetEvent(exportEvent);
 
         // The handle at 184 is the m_hObject, at offset 4, of the dialog's CEvent member at 180.
-        Module1.btp((CEvent*)((byte*)dialog + 180));
+        Module1.ResetEvent((CEvent*)((byte*)dialog + 180));
 
         Assert.Equal(Module1.WAIT_TIMEOUT, Module1.WaitForSingleObjectEx(exportEvent, 0u, 0));
     }

@@ -26,9 +26,9 @@ public unsafe class RecordTests
     [Fact]
     public void LogWriterIsTheSameInstanceOnEveryCall()
     {
-        CLogWriter* first = Module1.bse();
+        CLogWriter* first = Module1.GetLogWriter();
 
         Assert.True(first != null);
-        Assert.True(Module1.bse() == first);
+        Assert.True(Module1.GetLogWriter() == first);
     }
 }
