@@ -25,32 +25,32 @@ internal partial class Module1
     /// </summary>
     internal static unsafe int WaitForJob(CDlgThreadExportAllMailboxes* d)
     {
-        uint r;
-        var result = 0;
-        r = g_dwJobRunningStatus;
+        uint status;
+        var pass = 0;
+        status = g_dwJobRunningStatus;
         // If the status is not 3 on entry, the method returns at once without pumping messages.
-        if (r == 3u)
+        if (status == 3u)
         {
             do
             {
-                ++result;
+                ++pass;
                 // Messages are pumped on every fifth pass and the thread sleeps 10 ms on the other
                 // four. That gives roughly 40 ms of sleep between pumps, plus the time the pump
                 // itself takes.
-                if (result == 5)
+                if (pass == 5)
                 {
-                    result = 0;
+                    pass = 0;
                     AllMBExportMessageLoop(d);
                 }
                 else
                 {
                     System.Threading.Thread.Sleep(10);
                 }
-                r = g_dwJobRunningStatus;
+                status = g_dwJobRunningStatus;
             }
-            while (r == 3u);
+            while (status == 3u);
         }
-        return r == 1u ? 1 : 0;
+        return status == 1u ? 1 : 0;
     }
 
     internal static unsafe void WaitForExportAndPostDone(CDlgThreadExportAllMailboxes* d)
@@ -144,14 +144,14 @@ internal partial class Module1
         Read(ar, (long*)((byte*)d + 72));
     }
 
-    internal static unsafe void* Delete(ST_FOLDER_DUP_MAP* d, uint A_0)
+    internal static unsafe void* Delete(ST_FOLDER_DUP_MAP* d, uint flags)
     {
         ReleaseMembers(d);
 
-        // Bit 0 of the flag decides whether the 0x50-byte block is freed. Without it only the
+        // Bit 0 of the flags decides whether the 0x50-byte block is freed. Without it only the
         // cleanup in ReleaseMembers runs. The pointer is returned in both cases, even when its
         // memory has been freed.
-        if ((A_0 & 0x1) != 0)
+        if ((flags & 0x1) != 0)
         {
             delete(d, 0x50u);
         }
@@ -194,9 +194,9 @@ internal partial class Module1
 
     internal static unsafe bool Serialize(ST_SEND_FOLDER_ITEM_DETAIL* d, CArchive* ar)
     {
-        // Bit 0 of the archive flags at offset 24 is clear when storing and set when loading. The
-        // same test is used by every serializer in this file.
-        if ((*(int*)((byte*)ar + 24) & 0x1) == 0)
+        // The archive's load bit is clear when storing and set when loading. The same test is used
+        // by every serializer in this file.
+        if ((ar->m_nMode & CArchive.load) == 0)
         {
             Store(d, ar);
         }
@@ -209,7 +209,7 @@ internal partial class Module1
 
     internal static unsafe bool Serialize(ST_SEND_MAILBOX_DETAIL* d, CArchive* ar)
     {
-        if ((*(int*)((byte*)ar + 24) & 0x1) == 0)
+        if ((ar->m_nMode & CArchive.load) == 0)
         {
             Store(d, ar);
         }
@@ -222,7 +222,7 @@ internal partial class Module1
 
     internal static unsafe bool Serialize(ST_SEND_FOLDER_DETAIL* d, CArchive* ar)
     {
-        if ((*(int*)((byte*)ar + 24) & 0x1) == 0)
+        if ((ar->m_nMode & CArchive.load) == 0)
         {
             Store(d, ar);
         }
@@ -255,29 +255,28 @@ internal partial class Module1
     /// </summary>
     internal static unsafe void Store(ST_GSUIT_TO_O365_MIGRATION_JOB* d, CArchive* ar)
     {
-        int p;
-        int l;
+        int flag;
         if (*((byte*)d) == 0)
         {
-            p = 0;
+            flag = 0;
         }
         else
         {
-            p = 1;
+            flag = 1;
         }
 
-        Write(ar, (byte)p);
+        Write(ar, (byte)flag);
 
         if (*((byte*)d + 1) == 0)
         {
-            l = 0;
+            flag = 0;
         }
         else
         {
-            l = 1;
+            flag = 1;
         }
 
-        Write(ar, (byte)l);
+        Write(ar, (byte)flag);
         WriteString(ar, (ATL.CStringW*)d + 6);
         WriteString(ar, (ATL.CStringW*)d + 7);
         WriteString(ar, (ATL.CStringW*)d + 8);
@@ -310,111 +309,102 @@ internal partial class Module1
 
     internal static unsafe void Store(ST_GSUIT_TO_O365_FILTER* d, CArchive* ar)
     {
-        int cl;
-        int l;
-        int p;
-        int q;
-        int r;
-        int n;
-        int m;
-        int k;
-        int j;
-        int z;
+        int flag;
         // Each flag is normalized to 0 or 1 before it is written as a single byte. The ten flags
         // go out before the strings, ints, longs and doubles, and the reader must use the same
         // sequence.
         if (*((byte*)d + 4) == 0)
         {
-            z = 0;
+            flag = 0;
         }
         else
         {
-            z = 1;
+            flag = 1;
         }
 
-        Write(ar, (byte)z);
+        Write(ar, (byte)flag);
 
         if (*((byte*)d + 5) == 0)
         {
-            j = 0;
+            flag = 0;
         }
         else
         {
-            j = 1;
+            flag = 1;
         }
-        Write(ar, (byte)j);
+        Write(ar, (byte)flag);
         if (*((byte*)d + 6) == 0)
         {
-            k = 0;
+            flag = 0;
         }
         else
         {
-            k = 1;
+            flag = 1;
         }
-        Write(ar, (byte)k);
+        Write(ar, (byte)flag);
         if (*((byte*)d + 36) == 0)
         {
-            m = 0;
+            flag = 0;
         }
         else
         {
-            m = 1;
+            flag = 1;
         }
-        Write(ar, (byte)m);
+        Write(ar, (byte)flag);
         if (*((byte*)d + 37) == 0)
         {
-            n = 0;
+            flag = 0;
         }
         else
         {
-            n = 1;
+            flag = 1;
         }
-        Write(ar, (byte)n);
+        Write(ar, (byte)flag);
         if (*((byte*)d + 38) == 0)
         {
-            r = 0;
+            flag = 0;
         }
         else
         {
-            r = 1;
+            flag = 1;
         }
-        Write(ar, (byte)r);
+        Write(ar, (byte)flag);
         if (*((byte*)d + 39) == 0)
         {
-            q = 0;
+            flag = 0;
         }
         else
         {
-            q = 1;
+            flag = 1;
         }
-        Write(ar, (byte)q);
+        Write(ar, (byte)flag);
         if (*((byte*)d + 40) == 0)
         {
-            p = 0;
+            flag = 0;
         }
         else
         {
-            p = 1;
+            flag = 1;
         }
-        Write(ar, (byte)p);
+        Write(ar, (byte)flag);
         if (*((byte*)d + 41) == 0)
         {
-            l = 0;
+            flag = 0;
         }
         else
         {
-            l = 1;
+            flag = 1;
         }
-        Write(ar, (byte)l);
+        Write(ar, (byte)flag);
         if (*((byte*)d + 42) == 0)
         {
-            cl = 0;
+            flag = 0;
         }
         else
         {
-            cl = 1;
+            flag = 1;
         }
-        Write(ar, (byte)cl);
+        Write(ar, (byte)flag);
         WriteString(ar, (ATL.CStringW*)d + 11);
         WriteString(ar, (ATL.CStringW*)d + 12);
         WriteString(ar, (ATL.CStringW*)d + 13);
@@ -439,133 +429,123 @@ internal partial class Module1
 
     internal static unsafe void Store(ST_GOOGLE_DRIVE_TO_ONE_DRIVE_MIGRATION_FILTER* d, CArchive* ar)
     {
-        int t;
-        int cl;
-        int l;
-        int p;
-        int q;
-        int r;
-        int n;
-        int m;
-        int k;
-        int j;
-        int z;
+        int flag;
         if (*((byte*)d + 4) == 0)
         {
-            j = 0;
+            flag = 0;
         }
         else
         {
-            j = 1;
+            flag = 1;
         }
 
-        Write(ar, (byte)j);
+        Write(ar, (byte)flag);
         if (*((byte*)d + 5) == 0)
         {
-            k = 0;
+            flag = 0;
         }
         else
         {
-            k = 1;
+            flag = 1;
         }
-        Write(ar, (byte)k);
+        Write(ar, (byte)flag);
         if (*((byte*)d + 6) == 0)
         {
-            m = 0;
+            flag = 0;
         }
         else
         {
-            m = 1;
+            flag = 1;
         }
-        Write(ar, (byte)m);
+        Write(ar, (byte)flag);
         if (*((byte*)d + 7) == 0)
         {
-            n = 0;
+            flag = 0;
         }
         else
         {
-            n = 1;
+            flag = 1;
         }
-        Write(ar, (byte)n);
+        Write(ar, (byte)flag);
         if (*((byte*)d + 8) == 0)
         {
-            r = 0;
+            flag = 0;
         }
         else
         {
-            r = 1;
+            flag = 1;
         }
-        Write(ar, (byte)r);
+        Write(ar, (byte)flag);
         if (*((byte*)d + 68) == 0)
         {
-            q = 0;
+            flag = 0;
         }
         else
         {
-            q = 1;
+            flag = 1;
         }
-        Write(ar, (byte)q);
+        Write(ar, (byte)flag);
         if (*((byte*)d + 69) == 0)
         {
-            p = 0;
+            flag = 0;
         }
         else
         {
-            p = 1;
+            flag = 1;
         }
-        Write(ar, (byte)p);
+        Write(ar, (byte)flag);
         // The byte at offset 71 is written before the byte at offset 70. A matching reader has to
         // keep this swap, or the two flags trade places.
         if (*((byte*)d + 71) == 0)
         {
-            l = 0;
+            flag = 0;
         }
         else
         {
-            l = 1;
+            flag = 1;
         }
-        Write(ar, (byte)l);
+        Write(ar, (byte)flag);
         if (*((byte*)d + 70) == 0)
         {
-            cl = 0;
+            flag = 0;
         }
         else
         {
-            cl = 1;
+            flag = 1;
         }
-        Write(ar, (byte)cl);
+        Write(ar, (byte)flag);
         // The double at index 10 and the int at index 19 sit between the flag bytes. Moving them
         // changes the position of every later field in the stream.
         Write(ar, *((double*)d + 10));
         Write(ar, *((int*)d + 19));
         if (*((byte*)d + 72) == 0)
         {
-            t = 0;
+            flag = 0;
         }
         else
         {
-            t = 1;
+            flag = 1;
         }
-        Write(ar, (byte)t);
+        Write(ar, (byte)flag);
         Write(ar, *((int*)d + 22));
         if (*((byte*)d + 92) == 0)
         {
-            z = 0;
+            flag = 0;
         }
         else
         {
-            z = 1;
+            flag = 1;
         }
-        Write(ar, (byte)z);
+        Write(ar, (byte)flag);
         if (*((byte*)d + 93) == 0)
         {
-            j = 0;
+            flag = 0;
         }
         else
         {
-            j = 1;
+            flag = 1;
         }
-        Write(ar, (byte)j);
+        Write(ar, (byte)flag);
         WriteString(ar, (ATL.CStringW*)d + 24);
         WriteString(ar, (ATL.CStringW*)d + 25);
         WriteString(ar, (ATL.CStringW*)d + 26);
@@ -590,8 +570,7 @@ internal partial class Module1
 
     internal static unsafe bool Serialize(ST_FILTER_DATE_RANGE* d, CArchive* ar)
     {
-        // (IsStoring)
-        if ((*(int*)((byte*)ar + 24) & 0x1) == 0)
+        if ((ar->m_nMode & CArchive.load) == 0)
         {
             // Each date is stored as a full COleDateTime value. The second one is the next
             // member, right after the first.
@@ -613,7 +592,7 @@ internal partial class Module1
     /// </summary>
     internal static unsafe bool Serialize(ST_GSUIT_TO_O365_MB_NAME* d, CArchive* ar)
     {
-        if ((*(int*)((byte*)ar + 24) & 0x1) == 0)
+        if ((ar->m_nMode & CArchive.load) == 0)
         {
             WriteString(ar, (ATL.CStringW*)((byte*)d + 8));
             Write(ar, *((int*)d + 3));
@@ -719,17 +698,17 @@ internal partial class Module1
     /// </summary>
     internal static unsafe bool IsImageUrl(CDravilixGsuiteItemConversion* d, string url)
     {
-        string[] l = new string[6];
-        l[0] = ".jpg";
-        l[1] = ".jpeg";
-        l[2] = ".png";
-        l[3] = ".gif";
-        l[4] = ".bmp";
-        l[5] = ".webp";
-        for (int p = 0; p < l.Length; p++)
+        string[] extensions = new string[6];
+        extensions[0] = ".jpg";
+        extensions[1] = ".jpeg";
+        extensions[2] = ".png";
+        extensions[3] = ".gif";
+        extensions[4] = ".bmp";
+        extensions[5] = ".webp";
+        for (int i = 0; i < extensions.Length; i++)
         {
-            string t = l[p];
-            if (url.ToLower().EndsWith(t))
+            string extension = extensions[i];
+            if (url.ToLower().EndsWith(extension))
             {
                 return true;
             }
@@ -750,119 +729,119 @@ internal partial class Module1
             return input;
         }
 
-        System.Text.StringBuilder p = new System.Text.StringBuilder();
-        int l = 0;
-        while (l < input.Length)
+        StringBuilder html = new StringBuilder();
+        int position = 0;
+        while (position < input.Length)
         {
             // "<mailto:...>" tokens are matched case-insensitively and copied as encoded text, not
             // turned into links. If there is no closing '>', the rest of the input is encoded and
             // the scan stops.
-            if (input.Substring(l).ToLower().StartsWith("<mailto:"))
+            if (input.Substring(position).ToLower().StartsWith("<mailto:"))
             {
-                int t = input.IndexOf('>', l);
-                if (t == -1)
+                int end = input.IndexOf('>', position);
+                if (end == -1)
                 {
-                    AppendHtmlEncoded(p, input.Substring(l));
+                    AppendHtmlEncoded(html, input.Substring(position));
                     break;
                 }
-                string im = input.Substring(l, t - l + 1);
-                AppendHtmlEncoded(p, im);
-                l = t + 1;
+                string token = input.Substring(position, end - position + 1);
+                AppendHtmlEncoded(html, token);
+                position = end + 1;
                 continue;
             }
 
-            if (input.Substring(l).StartsWith("http://") || input.Substring(l).StartsWith("https://"))
+            if (input.Substring(position).StartsWith("http://") || input.Substring(position).StartsWith("https://"))
             {
-                int im = l;
-                while (l < input.Length && !char.IsWhiteSpace(input[l]) && input[l] != '<')
+                int start = position;
+                while (position < input.Length && !char.IsWhiteSpace(input[position]) && input[position] != '<')
                 {
-                    l++;
+                    position++;
                 }
 
-                string im2 = input.Substring(im, l - im);
-                if (IsImageUrl(d, im2))
+                string url = input.Substring(start, position - start);
+                if (IsImageUrl(d, url))
                 {
-                    p.Append("<img src=\"");
-                    AppendHtmlEncoded(p, im2);
-                    p.Append("\" alt=\"image\" style=\"max-width:100%;\" />");
+                    html.Append("<img src=\"");
+                    AppendHtmlEncoded(html, url);
+                    html.Append("\" alt=\"image\" style=\"max-width:100%;\" />");
                 }
                 else
                 {
-                    p.Append("<a href=\"");
-                    AppendHtmlEncoded(p, im2);
-                    p.Append("\" target=\"_blank\">");
-                    AppendHtmlEncoded(p, im2);
-                    p.Append("</a>");
+                    html.Append("<a href=\"");
+                    AppendHtmlEncoded(html, url);
+                    html.Append("\" target=\"_blank\">");
+                    AppendHtmlEncoded(html, url);
+                    html.Append("</a>");
                 }
                 continue;
             }
 
-            if (char.IsLetterOrDigit(input[l]) || input[l] == '_' || input[l] == '.')
+            if (char.IsLetterOrDigit(input[position]) || input[position] == '_' || input[position] == '.')
             {
-                int im3 = l;
-                while (l < input.Length && (char.IsLetterOrDigit(input[l]) || input[l] == '_' || input[l] == '.' || input[l] == '-' || input[l] == '@'))
+                int start = position;
+                while (position < input.Length && (char.IsLetterOrDigit(input[position]) || input[position] == '_' || input[position] == '.' || input[position] == '-' || input[position] == '@'))
                 {
-                    l++;
-                    if (l >= input.Length)
+                    position++;
+                    if (position >= input.Length)
                     {
                         break;
                     }
                 }
 
-                string im4 = input.Substring(im3, l - im3);
-                int im5 = im4.IndexOf('@');
-                int im6 = im4.LastIndexOf('.');
-                if (im5 > 0 && im6 > im5)
+                string word = input.Substring(start, position - start);
+                int at = word.IndexOf('@');
+                int lastDot = word.LastIndexOf('.');
+                if (at > 0 && lastDot > at)
                 {
-                    p.Append("<a href=\"mailto:");
-                    AppendHtmlEncoded(p, im4);
-                    p.Append("\">");
-                    AppendHtmlEncoded(p, im4);
-                    p.Append("</a>");
+                    html.Append("<a href=\"mailto:");
+                    AppendHtmlEncoded(html, word);
+                    html.Append("\">");
+                    AppendHtmlEncoded(html, word);
+                    html.Append("</a>");
                 }
                 else
                 {
-                    AppendHtmlEncoded(p, im4);
+                    AppendHtmlEncoded(html, word);
                 }
                 continue;
             }
 
             // A CRLF pair yields one <br/>, not two. A lone CR is not treated as a line break and
             // is passed through the encoder.
-            if (input[l] == '\r' && l + 1 < input.Length && input[l + 1] == '\n')
+            if (input[position] == '\r' && position + 1 < input.Length && input[position + 1] == '\n')
             {
-                p.Append("<br/>");
-                l += 2;
+                html.Append("<br/>");
+                position += 2;
                 continue;
             }
 
-            if (input[l] == '\n')
+            if (input[position] == '\n')
             {
-                p.Append("<br/>");
-                l++;
+                html.Append("<br/>");
+                position++;
             }
             else
             {
-                AppendHtmlEncoded(p, input[l].ToString());
-                l++;
+                AppendHtmlEncoded(html, input[position].ToString());
+                position++;
             }
         }
 
-        string input2 = p.ToString();
-        string im7 = input2.ToLower();
-        if (!im7.Contains("<html") && !im7.Contains("<body"))
+        string result = html.ToString();
+        string lower = result.ToLower();
+        if (!lower.Contains("<html") && !lower.Contains("<body"))
         {
-            input2 = "<html><body>" + input2 + "</body></html>";
+            result = "<html><body>" + result + "</body></html>";
         }
 
-        return input2;
+        return result;
     }
 
     /// <summary>
     /// Encodes the five HTML-special characters, including both quote kinds. That lets the same
     /// text be placed inside double-quoted attributes as well as in element content.
     /// </summary>
-    private static void AppendHtmlEncoded(System.Text.StringBuilder sb, string text)
+    private static void AppendHtmlEncoded(StringBuilder sb, string text)
     {
         foreach (char c in text)
         {
@@ -885,19 +864,19 @@ internal partial class Module1
 
     internal static unsafe void FreeHeadNode(std.list* d)
     {
-        uint l = (uint)(*((int*)d + 1));
-        if (l != 0u)
+        uint head = (uint)(*((int*)d + 1));
+        if (head != 0u)
         {
-            delete(l, 12);
+            delete(head, 12);
         }
     }
 
     internal static unsafe void RemoveAll(el* d)
     {
-        el.CNode* l = (el.CNode*)*(uint*)((byte*)d + 4);
-        while (l != null)
+        el.CNode* node = (el.CNode*)*(uint*)((byte*)d + 4);
+        while (node != null)
         {
-            l = (el.CNode*)*(uint*)l;
+            node = (el.CNode*)*(uint*)node;
         }
         *((int*)d + 3) = 0;
         *((int*)d + 4) = 0;
@@ -909,10 +888,10 @@ internal partial class Module1
 
     internal static unsafe void RemoveAll(em* d)
     {
-        em.CNode* l = (em.CNode*)*(uint*)((byte*)d + 4);
-        while (l != null)
+        em.CNode* node = (em.CNode*)*(uint*)((byte*)d + 4);
+        while (node != null)
         {
-            l = (em.CNode*)*(uint*)l;
+            node = (em.CNode*)*(uint*)node;
         }
         *((int*)d + 3) = 0;
         *((int*)d + 4) = 0;
@@ -934,52 +913,52 @@ internal partial class Module1
             AfxThrowInvalidArgException();
         }
 
-        if ((*(int*)((byte*)ar + 24) & 0x1) == 0x0)
+        if ((ar->m_nMode & CArchive.load) == 0)
         {
-            uint l = (uint)nCount;
-            ST_DIVIDE_RECURRENCE_DATA** p = pElements;
-            while (l > 0)
+            uint remaining = (uint)nCount;
+            ST_DIVIDE_RECURRENCE_DATA** elements = pElements;
+            while (remaining > 0)
             {
-                uint t;
-                if (l >= 0x1FFFFFFFu)
+                uint chunk;
+                if (remaining >= 0x1FFFFFFFu)
                 {
-                    t = 0x1FFFFFFFu;
+                    chunk = 0x1FFFFFFFu;
                 }
                 else
                 {
-                    t = (uint)l;
+                    chunk = remaining;
                 }
 
-                Write(ar, p, t * 4u);
-                l -= t;
-                p = (ST_DIVIDE_RECURRENCE_DATA**)((byte*)p + t * 4u);
+                Write(ar, elements, chunk * 4u);
+                remaining -= chunk;
+                elements = (ST_DIVIDE_RECURRENCE_DATA**)((byte*)elements + chunk * 4u);
             }
         }
         else
         {
-            uint q = (uint)nCount;
-            ST_DIVIDE_RECURRENCE_DATA** r = pElements;
-            while (q > 0)
+            uint remaining = (uint)nCount;
+            ST_DIVIDE_RECURRENCE_DATA** elements = pElements;
+            while (remaining > 0)
             {
-                uint n;
-                if (q >= 0x1FFFFFFFu)
+                uint chunk;
+                if (remaining >= 0x1FFFFFFFu)
                 {
-                    n = 0x1FFFFFFFu;
+                    chunk = 0x1FFFFFFFu;
                 }
                 else
                 {
-                    n = (uint)q;
+                    chunk = remaining;
                 }
 
-                uint m = n * 4u;
+                uint byteCount = chunk * 4u;
                 // A short read throws an end-of-file archive exception, so partly loaded data is
                 // never returned silently.
-                if (Read(ar, r, m) != m)
+                if (Read(ar, elements, byteCount) != byteCount)
                 {
                     AfxThrowArchiveException(ArchiveExceptionEndOfFile, null);
                 }
-                q -= n;
-                r = (ST_DIVIDE_RECURRENCE_DATA**)((byte*)r + n * 4u);
+                remaining -= chunk;
+                elements = (ST_DIVIDE_RECURRENCE_DATA**)((byte*)elements + chunk * 4u);
             }
         }
     }
@@ -994,50 +973,50 @@ internal partial class Module1
             AfxThrowInvalidArgException();
         }
         
-        if ((*(int*)((byte*)ar + 24) & 0x1) == 0x0)
+        if ((ar->m_nMode & CArchive.load) == 0)
         {
-            uint l = (uint)nCount;
-            ST_BYDATA_DATA** p = pElements;
-            while (l > 0)
+            uint remaining = (uint)nCount;
+            ST_BYDATA_DATA** elements = pElements;
+            while (remaining > 0)
             {
-                uint t;
-                if (l >= 0x1FFFFFFFu)
+                uint chunk;
+                if (remaining >= 0x1FFFFFFFu)
                 {
-                    t = 0x1FFFFFFFu;
+                    chunk = 0x1FFFFFFFu;
                 }
                 else
                 {
-                    t = (uint)l;
+                    chunk = remaining;
                 }
 
-                Write(ar, p, t * 4u);
-                l -= t;
-                p = (ST_BYDATA_DATA**)((byte*)p + t * 4u);
+                Write(ar, elements, chunk * 4u);
+                remaining -= chunk;
+                elements = (ST_BYDATA_DATA**)((byte*)elements + chunk * 4u);
             }
         }
         else
         {
-            uint q = (uint)nCount;
-            ST_BYDATA_DATA** r = pElements;
-            while (q > 0)
+            uint remaining = (uint)nCount;
+            ST_BYDATA_DATA** elements = pElements;
+            while (remaining > 0)
             {
-                uint n;
-                if (q >= 0x1FFFFFFFu)
+                uint chunk;
+                if (remaining >= 0x1FFFFFFFu)
                 {
-                    n = 0x1FFFFFFFu;
+                    chunk = 0x1FFFFFFFu;
                 }
                 else
                 {
-                    n = (uint)q;
+                    chunk = remaining;
                 }
 
-                uint m = n * 4u;
-                if (Read(ar, r, m) != m)
+                uint byteCount = chunk * 4u;
+                if (Read(ar, elements, byteCount) != byteCount)
                 {
                     AfxThrowArchiveException(ArchiveExceptionEndOfFile, null);
                 }
-                q -= n;
-                r = (ST_BYDATA_DATA**)((byte*)r + n * 4u);
+                remaining -= chunk;
+                elements = (ST_BYDATA_DATA**)((byte*)elements + chunk * 4u);
             }
         }
     }
@@ -1053,8 +1032,8 @@ internal partial class Module1
             AfxThrowInvalidArgException();
         }
 
-        char* l = *((char**)pElement2);
-        if (Compare(pElement1, l) == 0)
+        char* key = *pElement2;
+        if (Compare(pElement1, key) == 0)
         {
             return 1;
         }
@@ -1070,16 +1049,16 @@ internal partial class Module1
             ThrowBadArrayNewLength();
         }
 
-        uint l = (uint)(_Count * 12);
+        uint size = _Count * 12;
         // Requests of 4096 bytes or more take the AllocateAligned path, and smaller nonzero
         // requests use plain new. A count of 0 returns null.
-        if (l >= 4096)
+        if (size >= 4096)
         {
-            return (std._List_node*)AllocateAligned(l);
+            return (std._List_node*)AllocateAligned(size);
         }
-        else if (l != 0)
+        else if (size != 0)
         {
-            return (std._List_node*)@new(l);
+            return (std._List_node*)@new(size);
         }
         else
         {
@@ -1122,31 +1101,31 @@ internal partial class Module1
     {
         if (g_pLogWriter == null)
         {
-            CLogWriter* l;
-            CLogWriter* p = (CLogWriter*)@new(1u);
-            bool t = false;
+            CLogWriter* writer;
+            CLogWriter* block = (CLogWriter*)@new(1u);
+            bool constructed = false;
             try
             {
-                if (p != null)
+                if (block != null)
                 {
-                    l = Construct(p);
+                    writer = Construct(block);
                 }
                 else
                 {
-                    l = null;
+                    writer = null;
                 }
-                t = true;
+                constructed = true;
             }
             finally
             {
                 // If the constructor call throws, the 1-byte block is freed before the exception
                 // propagates.
-                if (!t)
+                if (!constructed)
                 {
-                    delete(p, 1u);
+                    delete(block, 1u);
                 }
             }
-            g_pLogWriter = l;
+            g_pLogWriter = writer;
         }
 
         return g_pLogWriter;
@@ -1154,7 +1133,6 @@ internal partial class Module1
 
     internal static unsafe CRuntimeClass* bst()
     {
-        CRuntimeClass* cRuntimeClass = GetDialogRuntimeClass();
-        return cRuntimeClass;
+        return GetDialogRuntimeClass();
     }
 }
