@@ -1,5 +1,5 @@
-// Stand-in for ATL's CStringW and COleDateTime, in the 32-bit layout the first commit reaches by
-// offset, with the CString members it calls (Assign and Compare).
+// Stand-in for ATL's CStringW and COleDateTime, in the 32-bit layout Module1 reaches by offset,
+// with the CString members it calls (Assign and Compare).
 using System;
 using System.Runtime.InteropServices;
 

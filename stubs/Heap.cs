@@ -1,5 +1,5 @@
 // Stand-in for the C runtime heap (operator new and delete) and the STL's allocation helpers of the
-// 32-bit program. Fields of the first commit hold heap addresses in 4 bytes, so every block is
+// 32-bit program. The structs Module1 reaches hold heap addresses in 4 bytes, so every block is
 // mapped below 4 GiB with mmap, and each delete unmaps its block again.
 using System;
 using System.Collections.Generic;

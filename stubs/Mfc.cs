@@ -1,5 +1,5 @@
-// Stand-in for the MFC pieces the first commit calls: CArchive and its exceptions, the CMap, CList
-// and CArray instantiations, and the window classes, in their 32-bit layouts.
+// Stand-in for the MFC pieces Module1 calls: CArchive and its exceptions, the CMap, CList and
+// CArray instantiations, and the window classes, in their 32-bit layouts.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;

@@ -1,4 +1,4 @@
-// Stand-in for the STL list types of the 32-bit program that the first commit reaches by offset.
+// Stand-in for the STL list types of the 32-bit program that Module1 reaches by offset.
 using System.Runtime.InteropServices;
 
 namespace std

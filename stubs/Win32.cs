@@ -1,5 +1,5 @@
-// Stand-in for the Win32 calls the first commit makes: one message queue, windows that only keep
-// their enabled state, and events. Handles are small ints into one table.
+// Stand-in for the Win32 calls Module1 makes: one message queue, windows that only keep their
+// enabled state, and events. Handles are small ints into one table.
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Threading;
